@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class UnlockConditionBiomeCompletionCount : UnlockCondition
+{
+    public BiomeModel biome;
+    public int count;
+}

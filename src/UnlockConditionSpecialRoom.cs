@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class UnlockConditionSpecialRoom : UnlockCondition
+{
+    public RoomNodeGraph room;
+}
