@@ -585,7 +585,7 @@ public class Enemy : Thing {
 				Debug.LogWarning(model.name + " was spawn in a location that prevent it to engage the players with a melee attack. Check the level data.");
 				// An enemy that cannot reach its slot is removed without sending a death message,
 				// and OnDeath runs directly afterward.
-				Kill(sendOnDeathMessage:false);
+				Kill(skipEffect:true);
 				OnDeath();
 			}
 		});
@@ -851,7 +851,7 @@ public class Enemy : Thing {
 		}
 		
 		//cancel everything (attack timers, fallback timers, etc)
-		attack.timer.Stop(invokeCallback:false);
+		attack.timer.Stop(complete:false);
 		attackFallbackTimer.Stop();
 
 		attack.CacheUnusedProjectiles();

@@ -217,7 +217,7 @@ public class Projectile : Thing
             // Shows the channel sign for 70% of the flight time, worked out from the straight-line
             // distance: 10 units at speed 5 gives 2 s, so 1.4 s.
             var displayAttackTime = (this.targetPos - this.position).magnitude / this.model.speed * 0.7f;
-            this.inherentTypingContext.DisplayChannelAttackSign(displayAttackTime);
+            this.inherentTypingContext.DisplayChannelAttackSign(displayAttackTime, 0f);
             this.inherentContextTimer.Stop();
             this.inherentContextTimer = Game.instance.time.DelayAction(displayAttackTime, () =>
             {

@@ -52,7 +52,7 @@ public class TextInputDirector : MonoBehaviour
 		{ 
 			return;
 		}
-		Game.instance.typingChallengesDirector.ProcessKeyboardInput(keyStrokeEvent.character);
+		Game.instance.typingChallengesDirector.ProcessKeyboardInput(keyStrokeEvent.character, 0);
 		keyStrokeEvent.Use();
 	}
 
@@ -83,7 +83,7 @@ public class TextInputDirector : MonoBehaviour
 		if (Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.Tab)
 		 || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.Backspace))
 		{
-			Game.instance.typingChallengesDirector.DeselectPlayer();
+			Game.instance.typingChallengesDirector.DeselectPlayer(0);
 		}
 	}
 	public bool IsSkippableChar(char c)

@@ -132,7 +132,7 @@ public abstract class Thing : MonoBehaviour
         this.node = node;
 
         // Values
-        this.health = new Stat(this.thingModel.baseHealth);
+        this.health = new Stat(this.thingModel.baseHealth, false);
 
         // Behavior graph
         if (thingModel.nodeGraph != null)
@@ -305,7 +305,7 @@ public abstract class Thing : MonoBehaviour
 	{
 		var player = Game.instance.playerDirector.GetPlayer(playerIndex);
 		// Damage depends on whether the typing context was completed.
-		var died = health.DecreaseCurrentValue(player.GetHitDamage(isContextComplete));
+		var died = health.DecreaseCurrentValue(player.GetHitDamage(isContextComplete), false);
 		if (this.isInvincible)
 		{
 			died = false;
@@ -355,7 +355,7 @@ public abstract class Thing : MonoBehaviour
 
 
 	// Rotation
-	public void FacePlayers(Action onDoneCallback)
+	public void FacePlayers(Action onDoneCallback = null)
     {
 		this.FaceTarget(() => { return Game.instance.playerDirector.GetEngagementLineTargetPositionFromPos(this.position); }, onDoneCallback);
     }

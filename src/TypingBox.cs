@@ -249,10 +249,11 @@ public class TypingBox : MonoBehaviour
         stringBuilder.Append(Game.instance.typingBoxesDirector.colorClosingTag);
         stringBuilder.AppendLine();
 
-        // Offset of the reference text in the rendered string: the display text plus two for the
-        // newline that AppendLine adds. The color tags are rich text and make no characters, so
-        // they add nothing. With "Fire" as display text, the reference text starts at char 6.
-        referenceTextStartingCharIndexes[0] = displayText.Length + 2;
+        // Offset of the reference text in the rendered string: the display text plus the newline
+        // that AppendLine adds ("\n" or "\r\n" by platform). The color tags are rich text and make
+        // no characters, so they add nothing. With "Fire" as display text and "\n", the reference
+        // text starts at char 5.
+        referenceTextStartingCharIndexes[0] = displayText.Length + System.Environment.NewLine.Length;
 
         stringBuilder.Append(referenceText);
         text.SetText(stringBuilder.ToString());

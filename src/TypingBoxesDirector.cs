@@ -256,7 +256,7 @@ public class TypingBoxesDirector : MonoBehaviour
         
         for(int i = 0; i < typingBoxes.Length; i++)
         {
-            if (typingBoxes[i].status == TypingBox.STATUS_EMPTY)
+            if (typingBoxes[i].status == TypingBox.Status.Cached)
             {
                 boxes[index] = typingBoxes[i];
                 index++;

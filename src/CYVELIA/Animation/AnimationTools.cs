@@ -62,10 +62,10 @@ namespace CYVELIA.Animation
                     animationSystem.PlayKeyFrame(testKeyFrame , isTestMirrored , isTestUsingAltIndex);
             
                 if (Input.GetKeyDown(test1))            
-                    animationSystem.PlayAnimation(testAnimation , isMirrored : isTestMirrored , useAltIndex : isTestUsingAltIndex);
+                    animationSystem.PlayAnimation(testAnimation , isMirrored : isTestMirrored , isUsingAltIndexes : isTestUsingAltIndex);
             
                 if (Input.GetKeyDown(test2))            
-                    animationSystem.PlayAnimation(testAnimation2 , isMirrored : isTestMirrored , useAltIndex : isTestUsingAltIndex);
+                    animationSystem.PlayAnimation(testAnimation2 , isMirrored : isTestMirrored , isUsingAltIndexes : isTestUsingAltIndex);
 
                 if (Input.GetKeyDown(pause))
                     animationSystem.PauseAnimations();

@@ -1,0 +1,10 @@
+namespace MapGeneration
+{
+    public enum RoomStatus
+    {
+        Hidden,
+        Visible,
+        Explored,
+        Completed
+    }
+}
