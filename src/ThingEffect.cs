@@ -5,7 +5,7 @@ using UnityEngine;
 /// attach point of the thing.
 /// </summary>
 [System.Serializable]
-public class ThingEffect
+public struct ThingEffect
 {
     public AudioAsset audioAsset;
     public Effect effect;

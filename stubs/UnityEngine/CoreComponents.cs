@@ -52,6 +52,12 @@ namespace UnityEngine
         public Component GetComponent(Type type) => owner.GetComponent(type);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
+
+        public T GetComponentInChildren<T>()
+        {
+            T[] found = owner.GetComponentsInChildren<T>();
+            return found.Length > 0 ? found[0] : default;
+        }
     }
 
     public class Behaviour : Component
