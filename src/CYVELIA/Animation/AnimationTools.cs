@@ -323,8 +323,14 @@ namespace CYVELIA.Animation
             tPoseKeyFrame = referenceKeyFrame;
         }
 
+        /// <summary>
+        /// Writes the keyframe as JSON to keyFramesFolder/keyFrame.name.json, creating the folder if
+        /// needed.
+        /// </summary>
         private void SaveKeyframeToFile(SvAnimationKeyFrame keyFrame)
         {
+            System.IO.Directory.CreateDirectory(keyFramesFolder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(keyFramesFolder, keyFrame.name + ".json"), JsonUtility.ToJson(keyFrame, true));
         }
 
         #endregion
