@@ -52,11 +52,18 @@ public class Game : MonoBehaviour
 
     void Start()
     {
-        LoadGame();
+        if (Application.platform == RuntimePlatform.WebGLPlayer)
+        {
+            StartCoroutine(LoadGameWebGL());
+        }
+        else
+        {
+            LoadGame();
+        }
     }
 
     /// <summary>
-    /// Coroutine variant of LoadGame with the same order. Nothing shown here starts it.
+    /// Coroutine variant of LoadGame with the same order, which Start runs on a web player.
     /// </summary>
     IEnumerator LoadGameWebGL()
     {

@@ -181,6 +181,8 @@ public class ModsDirector : MonoBehaviour
         //Generates a report
         ReadReport(report);
 
+        GenerateManifest(validMods);
+
         //Returns the updated database
         return modDatabase;
     }

@@ -70,6 +70,7 @@ public class ProfileDirector : MonoBehaviour
 				availableProfiles.Add(temporaryProfileInfo);
 			}
 		}
+		GenerateManifest();
 	}
 	public void SaveProfile()
 	{
