@@ -1,10 +1,10 @@
 /// <summary>
 /// What an enemy does on its engagement line: attacks the player, waits behind the attackers, or
-/// finds no free slot.
+/// has no slot. Blocked comes first, so an enemy that has not engaged yet holds no slot.
 /// </summary>
 public enum EngagementStatus
 {
-    Attacking,
+    Blocked,
     Waiting,
-    Blocked
+    Attacking
 }

@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using XNode;
+
+/// <summary>
+/// Jobs 4 (enemies) and 5 (player damage and death): the start room's grunt and a spawned caster
+/// played through the scene, then the rules they rest on.
+/// </summary>
+public class EnemyTests : SceneTest
+{
+    Enemy StartRoomGrunt() => (Enemy)scene.startRoom.nodes.OfType<CreateThingRoomNode>().Single().GetValue(null);
+
+    static Enemy.Attack AttackOf(Enemy enemy) => (Enemy.Attack)Get(enemy, "attack");
+
+    static Enemy.EnemyState StateOf(Enemy enemy) => (Enemy.EnemyState)Get(enemy, "enemyState");
+
+    static string Word(TypingContext context, int challenge = 0) => ((TypingChallenge[])Get(context, "challenges"))[challenge].referenceText;
+
+    static string NameOf(Thing thing) => Word((TypingContext)Get(thing, "inherentTypingContext"));
+
+    SpriteRenderer[] HitBorders() => (SpriteRenderer[])Get(scene.camera.GetComponent<PlayerHitFeedbacks>(), "hitFeedbackRenderers");
+
+    Enemy SpawnGrunt()
+    {
+        StartGame();
+        RunUntil(() => StartRoomGrunt() != null, 5f, "the grunt");
+        return StartRoomGrunt();
+    }
+
+    static void AssertNear(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-4f, $"expected {expected}, got {actual}");
+
+    [Fact]
+    public void GruntWalksUpChannelsAndSlashesUntilThePlayerDiesAndTheRunIsOver()
+    {
+        Enemy grunt = SpawnGrunt();
+        Enemy.Attack attack = AttackOf(grunt);
+        RunUntil(() => attack.status == Enemy.Attack.Status.Channel, 15f, "the channel");
+
+        // It stands on the attack slot of its engagement line, with its attack word shown.
+        Assert.Equal(0, attack.engagementPositionIndex);
+        AssertNear(Game.playerDirector.GetEngagementLinePosition(attack.engagementLineIndex, 0), grunt.transform.position);
+        Assert.Contains("/ " + Word(attack.typingContext) + "]", scene.Show());
+
+        // The attack bar fills during the channel.
+        var bar = (UnityEngine.UI.Image)Get(((TypingBox[])Get(attack.typingContext, "typingBoxes"))[0], "attackBarMask");
+        RunFor(1f);
+        float early = bar.fillAmount;
+        RunFor(1f);
+        Assert.InRange(early, 0.05f, bar.fillAmount - 0.05f);
+        Assert.True(bar.fillAmount < 1f);
+
+        RunUntil(() => scene.Show().Contains("Health: 80"), 5f, "the first slash");
+        Assert.Single(HitBorders(), border => border.enabled);
+        RunFor(1.2f);
+        Assert.DoesNotContain(HitBorders(), border => border.enabled);
+        Assert.Equal(Enemy.Attack.Status.Recover, attack.status);
+
+        RunUntil(() => scene.Show().Contains("Health: 60"), 10f, "the second slash");
+        RunUntil(() => scene.Show().Contains("Menu Run over"), 40f, "the run-over menu");
+
+        // PlayersDeath: things stopped, contexts cancelled, input off, room graph stopped.
+        string screen = scene.Show();
+        Assert.Contains("Health: 0", screen);
+        Assert.Contains("Menu Run over: <New run> <Main menu>", screen);
+        Assert.DoesNotContain("[", screen);
+        Assert.False((bool)Get(Game.textInputDirector, "isActive"));
+        Assert.Null(Get(Game.roomDirector, "currentRoomNodeGraph"));
+        Assert.True((bool)Get(grunt, "isPaused"));
+        RunFor(6f);
+        Assert.Equal(Enemy.Attack.Status.None, attack.status);
+        Assert.Equal(Thing.State.Active, grunt.GetState());
+        AssertNoException();
+    }
+
+    [Fact]
+    public void TypingTheGruntsNameKillsItCountsTheKillAndOpensTheMapPortal()
+    {
+        Enemy grunt = SpawnGrunt();
+        string name = NameOf(grunt);
+        RunUntil(() => scene.Show().Contains("/ " + name + "]"), 5f, "the grunt's name");
+        int kills = 0;
+        Game.statsDirector.OnKillCountChangedEvent += count => kills = count;
+
+        // Letters before the last hit it (weapon damage each), but without the completed word a
+        // killing hit leaves it at 1% of its max health.
+        Type(name.Substring(0, name.Length - 1));
+        Assert.True((name.Length - 1) * scene.character.defaultWeapon.damage >= scene.gruntModel.baseHealth, "name too short for a soft kill");
+        Assert.Equal(0.01f * grunt.health.GetMaxValue(), grunt.health.GetCurrentValue(), 4);
+        Assert.Equal(Thing.State.Active, grunt.GetState());
+
+        Type(name.Substring(name.Length - 1));
+        Assert.Equal(Thing.State.Dead, grunt.GetState());
+        Assert.Equal(Enemy.EnemyState.Dead, StateOf(grunt));
+        Assert.Equal(1, kills);
+        Enemy.Limb limb = grunt.limbs[0];
+        Assert.False(limb.rigidbody.isKinematic);
+        Assert.True(limb.collider.enabled);
+        RunFor(scene.gruntModel.onDeathDelay / 2f);
+        Assert.InRange(limb.materials[0].GetFloat("_DissolveAmount"), 0.2f, 0.9f);
+        Assert.False(grunt == null);
+
+        // OnDeath after onDeathDelay: the thing is removed and the room graph's onDeath ends the room.
+        RunFor(scene.gruntModel.onDeathDelay / 2f + 0.1f);
+        Assert.True(grunt == null);
+        var contexts = (List<TypingContext>)Get(Game.typingChallengesDirector, "activeTypingContexts");
+        RunUntil(() => contexts.Any(c => ((TypingContextModel)Get(c, "model")).name == "MapPortal"), 3f, "the map portal");
+        TypingContext portal = contexts.Single(c => ((TypingContextModel)Get(c, "model")).name == "MapPortal");
+        RunUntil(() => scene.Show().Contains("/ " + Word(portal) + "]"), 3f, "the portal's word");
+        Assert.DoesNotContain(name, scene.Show());
+        AssertNoException();
+    }
+
+    [Fact]
+    public void TypingTheAttackWordDuringTheChannelStunsTheGruntAndCancelsItsSlash()
+    {
+        Enemy grunt = SpawnGrunt();
+        Enemy.Attack attack = AttackOf(grunt);
+        RunUntil(() => attack.status == Enemy.Attack.Status.Channel, 15f, "the channel");
+        // Enough health to live through the word's hits, so the stun shows instead of a kill.
+        grunt.health = new Stat(100f, false);
+        var damages = new List<Enemy.Attack.Damage>();
+        Game.playerDirector.OnDamageEvent += (damage, isDead) => damages.Add(damage);
+        TypingContext context = attack.typingContext;
+        string word = Word(context);
+
+        Type(word);
+        Assert.True(context.IsDone());
+        Assert.Equal(Enemy.EnemyState.Stun, StateOf(grunt));
+        Assert.Null(attack.typingContext);
+        float weapon = scene.character.defaultWeapon.damage;
+        Assert.Equal(100f - weapon * (word.Length - 1) - weapon * scene.character.defaultWeapon.lastLetterDamageBonusRatio, grunt.health.GetCurrentValue(), 3);
+
+        // It recovers and channels a new attack; the interrupted slash never landed.
+        RunUntil(() => attack.status == Enemy.Attack.Status.Channel, 10f, "the next channel");
+        Assert.NotSame(context, attack.typingContext);
+        Assert.Empty(damages);
+        Assert.Contains("Health: 100", scene.Show());
+        AssertNoException();
+    }
+
+    [Fact]
+    public void CastersBoltsFlyToThePlayerAndATypedBoltIsDestroyedBeforeItHits()
+    {
+        Enemy grunt = SpawnGrunt();
+        grunt.PauseBehavior();
+        GameScene.Set(scene.casterModel.nodeGraph.nodes.OfType<RandomOutputBehaviorNode>().Single(), "outputs", new[] { 1f, 0f });
+        var caster = (Enemy)Game.thingsDirector.GetThingInstance(scene.casterModel);
+        caster.SetPositionAndRotation(new Vector3(3f, 0f, 4f), Quaternion.identity);
+        caster.StartThing();
+        var damages = new List<Enemy.Attack.Damage>();
+        Game.playerDirector.OnDamageEvent += (damage, isDead) => damages.Add(damage);
+        Enemy.Attack attack = AttackOf(caster);
+
+        // Channel: two bolts held by the caster, each with its reaction word.
+        RunUntil(() => attack.status == Enemy.Attack.Status.Channel, 5f, "the bolts' channel");
+        Assert.Same(scene.boltAttack, attack.model);
+        Assert.Equal(2, attack.projectiles.Count);
+        RunUntil(() => attack.status == Enemy.Attack.Status.Recover, 10f, "the cast");
+        // Cancelling the instruction at recovery kills the bolt of the wrong answer; the other flies.
+        Projectile flying = attack.projectiles.Single(bolt => bolt.GetState() == Thing.State.Active);
+        Vector3 launch = flying.transform.position;
+        RunFor(0.3f);
+        Assert.NotEqual(launch, flying.transform.position);
+
+        Type(NameOf(flying));
+        Assert.Equal(Thing.State.Dead, flying.GetState());
+        RunFor(5f);
+        Assert.Empty(damages);
+        Assert.Contains("Health: 100", scene.Show());
+
+        // The next volley's bolt is left alone and damages on arrival.
+        RunUntil(() => damages.Count > 0, 20f, "a bolt's arrival");
+        Enemy.Attack.Damage hit = Assert.Single(damages);
+        Assert.True(hit.isProjectile);
+        Assert.IsType<Projectile>(hit.sourceThing);
+        Assert.Contains("Health: " + (100 - scene.boltAttack.damage), scene.Show());
+        Assert.True(HitBorders()[1].enabled);
+        AssertNoException();
+    }
+
+    [Fact]
+    public void EngagementLinesSpreadBeforeTheCameraAndHandOutAttackSlotsBeforeWaitingOnes()
+    {
+        SpawnGrunt();
+        PlayerDirector director = Game.playerDirector;
+        director.CalculateAttackPoints();
+        Transform camera = director.GetCamera();
+        Vector3 forward = camera.forward;
+        forward.y = 0f;
+        // The scene's lines: 6 ahead of the camera, spread by 3; targets at 15% of the spread.
+        for (int i = 0; i < 3; i++)
+        {
+            AssertNear(camera.position + forward * 6f + camera.right * (i - 1) * 3f, director.GetEngagementLinePosition(i, 0));
+            AssertNear(camera.position + camera.right * (i - 1) * 0.45f, director.GetEngamentLineTargetPosition(i));
+        }
+
+        Vector3 nearLeft = director.GetEngagementLinePosition(0, 0) + forward;
+        var slots = new List<(EngagementStatus status, int line, int position)>();
+        for (int n = 0; n < 10; n++)
+        {
+            int line = -1, position = -1;
+            EngagementStatus status = director.EngagePlayers(nearLeft, false, ref line, ref position);
+            slots.Add((status, line, position));
+        }
+        Assert.Equal(new[] { (EngagementStatus.Attacking, 0, 0), (EngagementStatus.Attacking, 1, 0), (EngagementStatus.Attacking, 2, 0) }, slots.Take(3));
+        Assert.All(slots.Skip(3).Take(6), slot => Assert.Equal(EngagementStatus.Waiting, slot.status));
+        Assert.Equal(6, slots.Skip(3).Take(6).Distinct().Count());
+        Assert.Equal((EngagementStatus.Blocked, -1, -1), slots[9]);
+        Assert.False(director.HasFreeAttackPosition());
+
+        // Re-engaging frees the caller's slot first; staying in a full line is Blocked.
+        int heldLine = 2, heldPosition = 1;
+        Assert.Equal(EngagementStatus.Blocked, director.EngagePlayers(nearLeft, true, ref heldLine, ref heldPosition));
+        Assert.Equal((0, -1), (heldLine, heldPosition));
+        Assert.Equal(5, director.GetOccupiedWaitingPositionCount());
+        int line2 = -1, position2 = -1;
+        Assert.Equal(EngagementStatus.Waiting, director.EngagePlayers(director.GetEngagementLinePosition(2, 0), true, ref line2, ref position2));
+        Assert.Equal((2, 1), (line2, position2));
+    }
+
+    [Fact]
+    public void WithTwoPlayersLinesMapToPlayersAndTheRunEndsOnlyWhenBothAreDead()
+    {
+        StartGame();
+        PlayerDirector director = Game.playerDirector;
+        director.PreparePlayers(new[] { scene.character, scene.character });
+        Assert.Equal(0, director.GetPlayerIndexFromEngagementLineIndex(0));
+        Assert.Equal(1, director.GetPlayerIndexFromEngagementLineIndex(2));
+        Assert.Equal(new[] { 0, 1 }, Enumerable.Range(0, 40).Select(_ => director.GetPlayerIndexFromEngagementLineIndex(1)).Distinct().OrderBy(i => i));
+
+        var slash = new Enemy.Attack { model = scene.slashAttack };
+        int lethalHits = (int)Math.Ceiling(scene.character.baseHealth / scene.slashAttack.damage);
+        for (int i = 0; i < lethalHits; i++)
+        {
+            director.DamagePlayer(new Enemy.Attack.Damage(slash, 0, null, Vector3.zero, false));
+        }
+        Assert.True(director.GetPlayer(0).IsDead());
+        Assert.DoesNotContain("Run over", scene.Show());
+        for (int i = 0; i < lethalHits - 1; i++)
+        {
+            director.DamagePlayer(new Enemy.Attack.Damage(slash, 1, null, Vector3.zero, false));
+        }
+        Assert.DoesNotContain("Run over", scene.Show());
+        director.DamagePlayer(new Enemy.Attack.Damage(slash, 1, null, Vector3.zero, false));
+        Assert.True(director.GetPlayer(1).IsDead());
+        Assert.Contains("Menu Run over", scene.Show());
+    }
+
+    [Fact]
+    public void StatMaxFollowsIncrementsAndFactorAndDepletionReportsDeath()
+    {
+        var stat = new Stat(10f, false);
+        stat.Increment(2f);
+        stat.Multiply(0.5f);
+        Assert.Equal(18f, stat.GetMaxValue());
+        Assert.Equal(10f, stat.GetCurrentValue());
+        Assert.True(stat.IncreaseCurrentValue(100f, false));
+        Assert.Equal(18f, stat.GetCurrentValue());
+        Assert.False(stat.DecreaseCurrentValue(0.5f, true));
+        Assert.Equal(9f, stat.GetCurrentValue());
+        stat.Multiply(-1f);
+        Assert.Equal(6f, stat.GetCurrentValue());
+        Assert.True(stat.DecreaseCurrentValue(50f, false));
+        Assert.Equal(0f, stat.GetCurrentValue());
+
+        Assert.Equal(0f, new Stat(-5f, false).GetMaxValue());
+        var negative = new Stat(-5f, true);
+        Assert.Equal(-5f, negative.GetMaxValue());
+        Assert.False(negative.DecreaseCurrentValue(10f, false));
+        Assert.Equal(-15f, negative.GetCurrentValue());
+    }
+
+    static T AddNode<T>(NodeGraph graph, params string[] outputs) where T : BehaviorNode
+    {
+        T node = graph.AddNode<T>();
+        node.AddDynamicInput(typeof(BehaviorNode.Flow), fieldName: "entry");
+        node.AddDynamicOutput(typeof(BehaviorNode.Flow), fieldName: "exit");
+        foreach (string output in outputs)
+        {
+            node.AddDynamicOutput(typeof(BehaviorNode.Flow), fieldName: output);
+        }
+        return node;
+    }
+
+    static void Connect(Node from, string output, Node to, string input = "entry") => from.GetOutputPort(output).Connect(to.GetInputPort(input));
+
+    [Fact]
+    public void ConditionNodePassesOnceEveryTrueInputFiredUntilAFalseSourceLocksItAndEntryResetsIt()
+    {
+        var graph = ScriptableObject.CreateInstance<BehaviorNodeGraph>();
+        var opener = AddNode<BasicBehaviorNode>(graph);
+        var first = AddNode<BasicBehaviorNode>(graph);
+        var second = AddNode<BasicBehaviorNode>(graph);
+        var locker = AddNode<BasicBehaviorNode>(graph);
+        var gate = AddNode<ConditionBehaviorNode>(graph);
+        gate.AddDynamicInput(typeof(BehaviorNode.Flow), fieldName: "isTrue");
+        gate.AddDynamicInput(typeof(BehaviorNode.Flow), fieldName: "isFalse");
+        Connect(opener, "exit", gate);
+        Connect(first, "exit", gate, "isTrue");
+        Connect(second, "exit", gate, "isTrue");
+        Connect(locker, "exit", gate, "isFalse");
+        Connect(gate, "exit", AddNode<BasicBehaviorNode>(graph));
+        foreach (BehaviorNode node in graph.nodes) node.InitPorts();
+        var rtData = new BehaviorNodeGraph.RuntimeData();
+        bool Passes(BehaviorNode from)
+        {
+            rtData._lastExecutedNodes.Clear();
+            graph.RunNode(gate, rtData, from);
+            return rtData._lastExecutedNodes.Contains(gate);
+        }
+
+        Assert.False(Passes(first));
+        Assert.True(Passes(second));
+        Assert.False(Passes(second));
+        Assert.False(Passes(locker));
+        Assert.False(Passes(first));
+        Assert.True(Passes(opener));
+        Assert.False(Passes(first));
+        Assert.True(Passes(second));
+    }
+
+    [Fact]
+    public void RandomOutputNodeRunsTheNodesOnTheWeightedPort()
+    {
+        var graph = ScriptableObject.CreateInstance<BehaviorNodeGraph>();
+        var random = AddNode<RandomOutputBehaviorNode>(graph, "outputs 0", "outputs 1");
+        var light = AddNode<BasicBehaviorNode>(graph);
+        var heavy = AddNode<BasicBehaviorNode>(graph);
+        var end = AddNode<BasicBehaviorNode>(graph);
+        Connect(random, "outputs 0", light);
+        Connect(random, "outputs 1", heavy);
+        Connect(light, "exit", end);
+        Connect(heavy, "exit", end);
+        GameScene.Set(random, "outputs", new[] { 1f, 3f });
+        foreach (BehaviorNode node in graph.nodes) node.InitPorts();
+
+        var rtData = new BehaviorNodeGraph.RuntimeData();
+        int heavyRuns = 0;
+        for (int i = 0; i < 400; i++)
+        {
+            rtData._lastExecutedNodes.Clear();
+            graph.RunNode(random, rtData, null);
+            BehaviorNode ran = Assert.Single(rtData._lastExecutedNodes);
+            Assert.Same(random, rtData.fromNode);
+            if (ran == heavy) heavyRuns++;
+        }
+        Assert.InRange(heavyRuns, 260, 340);
+    }
+
+    [Fact]
+    public void TimersLoopTheirCountForeverOrCompleteWhenStopped()
+    {
+        StartGame();
+        int thrice = 0, forever = 0, stopped = 0;
+        GameTime.Timer looped = Game.time.DelayAction(1f, () => thrice++).SetLoops(3);
+        GameTime.Timer endless = Game.time.DelayAction(1f, () => forever++).SetLoops(-1);
+        GameTime.Timer completed = Game.time.DelayAction(1f, () => stopped++);
+        completed.Stop(complete: true);
+        Assert.Equal(1, stopped);
+
+        RunFor(5.5f);
+        Assert.Equal(3, thrice);
+        Assert.True(looped.IsDone());
+        Assert.Equal(5, forever);
+        Assert.False(endless.IsDone());
+        Assert.Equal(1, stopped);
+
+        endless.Stop();
+        RunFor(2f);
+        Assert.Equal(5, forever);
+    }
+}
