@@ -130,8 +130,9 @@ public class MenuDirector : MonoBehaviour
 
     public void NewRunAction()
     {
-        // CloseAll is called first so that the text input is reactivated correctly for the new
-        // run.
+        // The ended run is cleaned first, as OpenMainMenuAction does, so StartRun does not end it
+        // again and reopen the run-over menu; StartRun turns the text input back on.
+        Game.instance.runDirector.CleanRun();
         this.CloseAll();
         Game.instance.runDirector.StartRun();
     }
