@@ -213,6 +213,8 @@ public class TypingBox : MonoBehaviour
 
     private void PrepareReactionBox()
     {
+        // The box shows the word alone, so typed letters count from its first char.
+        referenceTextStartingCharIndexes[0] = 0;
         stringBuilder.Length = 0;
         stringBuilder.Append(Game.instance.typingBoxesDirector.reactionColorTag);
         stringBuilder.Append(displayText);

@@ -234,7 +234,11 @@ public abstract class TypingContext
             Game.instance.typingChallengesDirector.StopCoroutine(updateBoxesRoutine);
             updateBoxesRoutine = null;
         }
-        Game.instance.typingChallengesDirector.RemoveAndDeselectActiveTypingContext(this);
+        // A context whose Prepare failed was never registered, so it has no index to remove.
+        if (index >= 0)
+        {
+            Game.instance.typingChallengesDirector.RemoveAndDeselectActiveTypingContext(this);
+        }
     }
 
     public void DisplayChannelAttackSign(float channelDuration, float channelDelay)
