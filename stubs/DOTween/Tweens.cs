@@ -291,8 +291,7 @@ namespace DG.Tweening
 
     public enum RotateMode
     {
-        Fast,
-        FastBeyond360,
+        FastBeyond360 = 1,
     }
 
     public delegate void TweenCallback();

@@ -62,12 +62,6 @@ namespace UnityEngine.AI
         public bool hasPath { get; private set; }
         public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathComplete;
 
-        public Vector3 destination
-        {
-            get => hasPath ? target : transform.position;
-            set => SetDestination(value);
-        }
-
         /// <summary>The straight-line distance left to the destination; 0 without a path.</summary>
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, target) : 0f;
 

@@ -13,7 +13,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Plays nothing, but is playing from Play until Stop; a clip that does not loop stops by
+    /// Plays nothing, but is playing from PlayDelayed until Stop; a clip that does not loop stops by
     /// itself after its delay and its length at the current pitch.
     /// </summary>
     public class AudioSource : Behaviour
@@ -25,8 +25,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool isPlaying { get; private set; }
-
-        public void Play() => PlayDelayed(0f);
 
         public void PlayDelayed(float delay)
         {

@@ -32,10 +32,6 @@ namespace UnityEngine
         /// <summary>Vertical field of view in degrees.</summary>
         public float fieldOfView { get; set; } = 60f;
 
-        public float nearClipPlane { get; set; } = 0.3f;
-
-        public float farClipPlane { get; set; } = 1000f;
-
         /// <summary>Width over height: of the target texture or the screen unless set.</summary>
         public float aspect
         {

@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => owner.GetComponent<T>();
 
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInChildren<T>()
@@ -99,7 +97,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
                 return null;
             }
-            var coroutine = new Coroutine(this, routine, null);
+            var coroutine = new Coroutine(this, routine);
             coroutine.Run();
             return coroutine;
         }
@@ -114,12 +112,7 @@ namespace UnityEngine
             }
             object[] arguments = method.GetParameters().Length == 0 ? null : new[] { value };
             var routine = method.Invoke(this, arguments) as IEnumerator;
-            Coroutine coroutine = StartCoroutine(routine);
-            if (coroutine != null)
-            {
-                coroutine.methodName = methodName;
-            }
-            return coroutine;
+            return StartCoroutine(routine);
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -135,17 +128,6 @@ namespace UnityEngine
             foreach (Coroutine coroutine in coroutines.ToArray())
             {
                 if (coroutine.routine == routine)
-                {
-                    coroutine.Stop();
-                }
-            }
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine coroutine in coroutines.ToArray())
-            {
-                if (coroutine.methodName == methodName)
                 {
                     coroutine.Stop();
                 }

@@ -13,10 +13,6 @@ namespace UnityEngine
         internal bool destroying;
         private Transform transformComponent;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, typeof(Transform), false)
         {
         }
@@ -38,8 +34,6 @@ namespace UnityEngine
         }
 
         public Transform transform => transformComponent;
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => activeSelfFlag;
 

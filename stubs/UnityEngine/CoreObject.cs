@@ -23,8 +23,6 @@ namespace UnityEngine
 
         internal virtual void SetName(string value) => objectName = value;
 
-        public int GetInstanceID() => instanceId;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public override bool Equals(object other)
@@ -53,8 +51,6 @@ namespace UnityEngine
 
         public static implicit operator bool(Object obj) => obj != null;
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -62,11 +58,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
@@ -82,15 +73,6 @@ namespace UnityEngine
                 return;
             }
             HostLoop.QueueDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj is null)
-            {
-                return;
-            }
-            HostLoop.DestroyNow(obj);
         }
     }
 }

@@ -47,7 +47,6 @@ namespace UnityEngine
 
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal string methodName;
         internal bool done;
         private readonly List<Coroutine> waiters = new List<Coroutine>();
         private Coroutine child;
@@ -56,11 +55,10 @@ namespace UnityEngine
         private double resumeTime;
         private AsyncOperation operation;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
             this.routine = routine;
-            this.methodName = methodName;
             owner.coroutines.Add(this);
             HostLoop.coroutines.Add(this);
         }
@@ -121,7 +119,7 @@ namespace UnityEngine
                     other.waiters.Add(this);
                     return false;
                 case IEnumerator nested:
-                    var sub = new Coroutine(owner, nested, null);
+                    var sub = new Coroutine(owner, nested);
                     sub.Run();
                     if (sub.done)
                     {

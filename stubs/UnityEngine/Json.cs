@@ -18,8 +18,6 @@ namespace UnityEngine
         private static readonly JsonSerializerOptions compact = CreateOptions(false);
         private static readonly JsonSerializerOptions pretty = CreateOptions(true);
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             return obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? pretty : compact);

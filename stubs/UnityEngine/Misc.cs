@@ -26,8 +26,7 @@ namespace UnityEngine
         Tab = 9,
         Return = 13,
         Escape = 27,
-        Space = 32,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        A = 97, K = 107, P = 112, R = 114, S = 115, T = 116, X = 120,
     }
 
     public enum EventType

@@ -19,11 +19,6 @@ namespace UnityEngine
             isPlaying = true;
         }
 
-        public void Play(bool withChildren = true)
-        {
-            ForEach(withChildren, system => system.isPlaying = true);
-        }
-
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             ForEach(withChildren, system => system.isPlaying = false);

@@ -9,14 +9,7 @@ namespace UnityEngine
 
         private int m_Mask;
 
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
-
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         /// <summary>The index of a built-in layer, or -1 for a name that is not defined.</summary>
         public static int NameToLayer(string layerName)

@@ -78,7 +78,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         private readonly Dictionary<int, Vector2> textureOffsets = new Dictionary<int, Vector2>();
 
         public Material(Shader shader)
@@ -94,7 +93,6 @@ namespace UnityEngine
             mainTexture = source.mainTexture;
             enableInstancing = source.enableInstancing;
             floats = new Dictionary<int, float>(source.floats);
-            colors = new Dictionary<int, Color>(source.colors);
             textureOffsets = new Dictionary<int, Vector2>(source.textureOffsets);
         }
 
@@ -102,21 +100,10 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
         public bool enableInstancing { get; set; }
 
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => floats[nameID] = value;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => floats.TryGetValue(nameID, out float value) ? value : 0f;
-
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => colors[nameID] = value;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color value) ? value : Color.white;
 
         public void SetTextureOffset(string name, Vector2 value) => textureOffsets[Shader.PropertyToID(name)] = value;
 
@@ -132,11 +119,6 @@ namespace UnityEngine
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
 
         public void SetColor(string name, Color value) => colors[Shader.PropertyToID(name)] = value;
-
-        public Color GetColor(string name)
-        {
-            return colors.TryGetValue(Shader.PropertyToID(name), out Color value) ? value : Color.clear;
-        }
     }
 
     public enum TextureFormat

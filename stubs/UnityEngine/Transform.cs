@@ -203,8 +203,6 @@ namespace UnityEngine
             rotation = delta * rotation;
         }
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -242,24 +240,6 @@ namespace UnityEngine
         {
             get => sizeDeltaValue;
             set => ChangeLayout(() => sizeDeltaValue = value);
-        }
-
-        public Vector2 anchorMin
-        {
-            get => anchorMinValue;
-            set => ChangeLayout(() => anchorMinValue = value);
-        }
-
-        public Vector2 anchorMax
-        {
-            get => anchorMaxValue;
-            set => ChangeLayout(() => anchorMaxValue = value);
-        }
-
-        public Vector2 pivot
-        {
-            get => pivotValue;
-            set => pivotValue = value;
         }
 
         public Rect rect

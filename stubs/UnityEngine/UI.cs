@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -26,8 +25,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke()
         {
@@ -51,16 +48,6 @@ namespace UnityEngine.UI
             get => m_Color;
             set => m_Color = value;
         }
-
-        /// <summary>The RectTransform of this element's object, added when missing.</summary>
-        public RectTransform rectTransform
-        {
-            get
-            {
-                RectTransform rt = GetComponent<RectTransform>();
-                return rt != null ? rt : gameObject.AddComponent<RectTransform>();
-            }
-        }
     }
 
     public class Image : Graphic
@@ -81,7 +68,6 @@ namespace UnityEngine.UI
             Bottom = 0,
         }
 
-        public Sprite sprite { get; set; }
         public float fillAmount { get; set; } = 1f;
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public int fillOrigin { get; set; }

@@ -37,7 +37,6 @@ namespace XNode
         public Node.TypeConstraint typeConstraint { get; }
 
         public int ConnectionCount => connections.Count;
-        public bool IsConnected => connections.Count > 0;
 
         /// <summary>The first connected port, or null.</summary>
         public NodePort Connection => connections.Count > 0 ? connections[0] : null;
@@ -45,11 +44,6 @@ namespace XNode
         public NodePort GetConnection(int i)
         {
             return connections[i];
-        }
-
-        public List<NodePort> GetConnections()
-        {
-            return new List<NodePort>(connections);
         }
 
         /// <summary>
