@@ -90,7 +90,7 @@ public static class Program
                 return menuInput;
             default:
                 HostLoop.TypeCharacter(key);
-                return scene.menuCanvas.enabled ? menuInput + key : "";
+                return scene.IsMenuShown ? menuInput + key : "";
         }
     }
 
