@@ -273,36 +273,22 @@ public class EnemyTests : SceneTest
         Assert.Equal(-15f, negative.GetCurrentValue());
     }
 
-    static T AddNode<T>(NodeGraph graph, params string[] outputs) where T : BehaviorNode
-    {
-        T node = graph.AddNode<T>();
-        node.AddDynamicInput(typeof(BehaviorNode.Flow), fieldName: "entry");
-        node.AddDynamicOutput(typeof(BehaviorNode.Flow), fieldName: "exit");
-        foreach (string output in outputs)
-        {
-            node.AddDynamicOutput(typeof(BehaviorNode.Flow), fieldName: output);
-        }
-        return node;
-    }
-
-    static void Connect(Node from, string output, Node to, string input = "entry") => from.GetOutputPort(output).Connect(to.GetInputPort(input));
-
     [Fact]
     public void ConditionNodePassesOnceEveryTrueInputFiredUntilAFalseSourceLocksItAndEntryResetsIt()
     {
         var graph = ScriptableObject.CreateInstance<BehaviorNodeGraph>();
-        var opener = AddNode<BasicBehaviorNode>(graph);
-        var first = AddNode<BasicBehaviorNode>(graph);
-        var second = AddNode<BasicBehaviorNode>(graph);
-        var locker = AddNode<BasicBehaviorNode>(graph);
-        var gate = AddNode<ConditionBehaviorNode>(graph);
+        var opener = GameScene.AddNode<BasicBehaviorNode>(graph);
+        var first = GameScene.AddNode<BasicBehaviorNode>(graph);
+        var second = GameScene.AddNode<BasicBehaviorNode>(graph);
+        var locker = GameScene.AddNode<BasicBehaviorNode>(graph);
+        var gate = GameScene.AddNode<ConditionBehaviorNode>(graph);
         gate.AddDynamicInput(typeof(BehaviorNode.Flow), fieldName: "isTrue");
         gate.AddDynamicInput(typeof(BehaviorNode.Flow), fieldName: "isFalse");
-        Connect(opener, "exit", gate);
-        Connect(first, "exit", gate, "isTrue");
-        Connect(second, "exit", gate, "isTrue");
-        Connect(locker, "exit", gate, "isFalse");
-        Connect(gate, "exit", AddNode<BasicBehaviorNode>(graph));
+        GameScene.Connect(opener, "exit", gate);
+        GameScene.Connect(first, "exit", gate, "isTrue");
+        GameScene.Connect(second, "exit", gate, "isTrue");
+        GameScene.Connect(locker, "exit", gate, "isFalse");
+        GameScene.Connect(gate, "exit", GameScene.AddNode<BasicBehaviorNode>(graph));
         foreach (BehaviorNode node in graph.nodes) node.InitPorts();
         var rtData = new BehaviorNodeGraph.RuntimeData();
         bool Passes(BehaviorNode from)
@@ -326,14 +312,14 @@ public class EnemyTests : SceneTest
     public void RandomOutputNodeRunsTheNodesOnTheWeightedPort()
     {
         var graph = ScriptableObject.CreateInstance<BehaviorNodeGraph>();
-        var random = AddNode<RandomOutputBehaviorNode>(graph, "outputs 0", "outputs 1");
-        var light = AddNode<BasicBehaviorNode>(graph);
-        var heavy = AddNode<BasicBehaviorNode>(graph);
-        var end = AddNode<BasicBehaviorNode>(graph);
-        Connect(random, "outputs 0", light);
-        Connect(random, "outputs 1", heavy);
-        Connect(light, "exit", end);
-        Connect(heavy, "exit", end);
+        var random = GameScene.AddNode<RandomOutputBehaviorNode>(graph, "outputs 0", "outputs 1");
+        var light = GameScene.AddNode<BasicBehaviorNode>(graph);
+        var heavy = GameScene.AddNode<BasicBehaviorNode>(graph);
+        var end = GameScene.AddNode<BasicBehaviorNode>(graph);
+        GameScene.Connect(random, "outputs 0", light);
+        GameScene.Connect(random, "outputs 1", heavy);
+        GameScene.Connect(light, "exit", end);
+        GameScene.Connect(heavy, "exit", end);
         GameScene.Set(random, "outputs", new[] { 1f, 3f });
         foreach (BehaviorNode node in graph.nodes) node.InitPorts();
 
