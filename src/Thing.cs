@@ -251,6 +251,7 @@ public abstract class Thing : MonoBehaviour
 
 	public void RefreshInherentTypingContext()
 	{
+		this.inherentTypingContext?.Cancel();
 		this.PrepareInherentTypingContext();
 	}
 

@@ -114,7 +114,7 @@ public class EnemyTests : SceneTest
     }
 
     [Fact]
-    public void TypingTheAttackWordDuringTheChannelStunsTheGruntAndCancelsItsSlash()
+    public void TypingTheAttackWordDuringTheChannelStunsTheGruntCancelsItsSlashAndRenewsItsName()
     {
         Enemy grunt = SpawnGrunt();
         Enemy.Attack attack = AttackOf(grunt);
@@ -138,6 +138,13 @@ public class EnemyTests : SceneTest
         Assert.NotSame(context, attack.typingContext);
         Assert.Empty(damages);
         Assert.Contains("Health: 100", scene.Show());
+
+        // The recovery's new name replaces the old one, and the kill leaves no name behind.
+        var contexts = (List<TypingContext>)Get(Game.typingChallengesDirector, "activeTypingContexts");
+        IEnumerable<TypingContext> names() => contexts.Where(c => ((Thing[])Get(c, "things")).Contains(grunt) && ((TypingContextModel)Get(c, "model")).name == "EnemyName");
+        Assert.Equal(NameOf(grunt), Word(Assert.Single(names())));
+        grunt.Kill();
+        Assert.Empty(names());
         AssertNoException();
     }
 
