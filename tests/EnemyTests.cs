@@ -21,6 +21,9 @@ public class EnemyTests : SceneTest
 
     static string NameOf(Thing thing) => Word((TypingContext)Get(thing, "inherentTypingContext"));
 
+    IEnumerable<TypingContext> ActiveContexts(string modelName) =>
+        ((List<TypingContext>)Get(Game.typingChallengesDirector, "activeTypingContexts")).Where(c => ((TypingContextModel)Get(c, "model")).name == modelName);
+
     SpriteRenderer[] HitBorders() => (SpriteRenderer[])Get(scene.camera.GetComponent<PlayerHitFeedbacks>(), "hitFeedbackRenderers");
 
     Enemy SpawnGrunt()
@@ -105,9 +108,8 @@ public class EnemyTests : SceneTest
         // OnDeath after onDeathDelay: the thing is removed and the room graph's onDeath ends the room.
         RunFor(scene.gruntModel.onDeathDelay / 2f + 0.1f);
         Assert.True(grunt == null);
-        var contexts = (List<TypingContext>)Get(Game.typingChallengesDirector, "activeTypingContexts");
-        RunUntil(() => contexts.Any(c => ((TypingContextModel)Get(c, "model")).name == "MapPortal"), 3f, "the map portal");
-        TypingContext portal = contexts.Single(c => ((TypingContextModel)Get(c, "model")).name == "MapPortal");
+        RunUntil(() => ActiveContexts("MapPortal").Any(), 3f, "the map portal");
+        TypingContext portal = ActiveContexts("MapPortal").Single();
         RunUntil(() => scene.Show().Contains("/ " + Word(portal) + "]"), 3f, "the portal's word");
         Assert.DoesNotContain(name, scene.Show());
         AssertNoException();
@@ -140,8 +142,7 @@ public class EnemyTests : SceneTest
         Assert.Contains("Health: 100", scene.Show());
 
         // The recovery's new name replaces the old one, and the kill leaves no name behind.
-        var contexts = (List<TypingContext>)Get(Game.typingChallengesDirector, "activeTypingContexts");
-        IEnumerable<TypingContext> names() => contexts.Where(c => ((Thing[])Get(c, "things")).Contains(grunt) && ((TypingContextModel)Get(c, "model")).name == "EnemyName");
+        IEnumerable<TypingContext> names() => ActiveContexts("EnemyName").Where(c => ((Thing[])Get(c, "things")).Contains(grunt));
         Assert.Equal(NameOf(grunt), Word(Assert.Single(names())));
         grunt.Kill();
         Assert.Empty(names());
