@@ -204,12 +204,15 @@ public class Enemy : Thing {
 				attack.typingContextThings = new Thing[1+attack.projectiles.Count];
 				attack.typingContextThings[0] = this;
 
+				// Projectile i belongs to the i-th cast action that has a projectile.
+				int castIndex = -1;
 				for (int i = 0; i < attack.projectiles.Count; i++)
 				{
 					attack.typingContextThings[i+1] = attack.projectiles[i];
 					projectileGroup.AttachProjectile(attack.projectiles[i], i);
 					
-					float timeInChannelForCastAction = attack.model.areProjectilesChanneled == true ? attack.model.castActions[i].projectileChannelDelay : 0f;
+					castIndex = System.Array.FindIndex(attack.model.castActions, castIndex + 1, castAction => castAction.projectile != null);
+					float timeInChannelForCastAction = attack.model.areProjectilesChanneled == true ? attack.model.castActions[castIndex].projectileChannelDelay : 0f;
 					attack.projectiles[i].StartThing(timeInChannelForCastAction);
 				}
 
@@ -644,7 +647,7 @@ public class Enemy : Thing {
 			if (hasDestination == true)
 			{
 				//check if enemy has reach a close enough distance of the destination
-				if (navMeshAgent.remainingDistance <= 0.1f)
+				if (navMeshAgent.pathPending == false && navMeshAgent.remainingDistance <= 0.1f)
 				{
 					//if the path is to the exact position we requested (otherwise, it has been sampled somewhere along the way)
 					bool isSuccess = navMeshAgent.pathStatus == NavMeshPathStatus.PathComplete; 

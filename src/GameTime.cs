@@ -136,11 +136,12 @@ public class GameTime : MonoBehaviour
 		}
 
 		/// <summary>
-		/// Only affects the spacing of later loops, not the current end time.
+		/// Only affects the spacing of later loops, not the current end time. As in Start, a delay
+		/// of zero or less is raised to one frame.
 		/// </summary>
 		public void SetDelay(float delay)
 		{
-			delay_ = delay;
+			delay_ = delay <= 0.0f ? Time.deltaTime : delay;
 		}
 
 		public IEnumerator Next()

@@ -74,6 +74,7 @@ public class PlayerDirector : MonoBehaviour
         // Flattening keeps the lines level with the camera height when it pitches; a camera
         // looking straight down leaves a zero vector.
         forward.y = 0;
+        forward.Normalize();
 
         Vector3 positionForward = _playerCameraTransform.position + (forward * _engagementLinesDistanceFromCamera);
 
@@ -148,8 +149,8 @@ public class PlayerDirector : MonoBehaviour
 
     public void FreeEngagementPosition(int engagementLineIndex, int positionIndex)
     {
-        if (engagementLineIndex <= -1) return;
-        // positionIndex is not checked, so -1 together with a valid line index throws.
+        // A Blocked engagement keeps its line index with a position index of -1: no slot to free.
+        if (engagementLineIndex <= -1 || positionIndex <= -1) return;
         _engagementLines[engagementLineIndex].occupationStatus[positionIndex] = false;
     }
 
@@ -403,9 +404,8 @@ public class PlayerDirector : MonoBehaviour
             {
                 if (players[i].IsDead() == false)
                 {
-                    // The return also skips OnDamageEvent, so a fatal hit while others still live
-                    // raises no event here; the event fires on non-fatal hits and on the final
-                    // death.
+                    // Others still live: the hit is reported, without PlayersDeath.
+                    OnDamageEvent?.Invoke(damage, isDead);
                     return;
                 }
             }

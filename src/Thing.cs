@@ -76,14 +76,17 @@ public abstract class Thing : MonoBehaviour
 
 	public void ResumeBehavior()
 	{
-		// Resume only acts after PauseBehavior; behaviorRtData must exist here, which holds only
-		// when the model has a node graph.
-		if (!behaviorRtData.isStopped)
+		// Resume only acts after PauseBehavior. behaviorRtData exists only when the model has a
+		// node graph; without one, only the paused flag is cleared.
+		if (behaviorRtData?.isStopped == false)
 		{
 			return;
 		}
 		this.isPaused = false;
-		behaviorRtData.isStopped = false;
+		if (behaviorRtData != null)
+		{
+			behaviorRtData.isStopped = false;
+		}
 		if (thingModel.nodeGraph != null)
 		{
 			// Continues from the node that was current when paused instead of restarting the
@@ -252,6 +255,7 @@ public abstract class Thing : MonoBehaviour
 	public void RefreshInherentTypingContext()
 	{
 		this.inherentTypingContext?.Cancel();
+		this.inherehentContextDisplayVisibilityTimer.Stop();
 		this.PrepareInherentTypingContext();
 	}
 

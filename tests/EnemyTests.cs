@@ -155,6 +155,8 @@ public class EnemyTests : SceneTest
         Enemy grunt = SpawnGrunt();
         grunt.PauseBehavior();
         GameScene.Set(scene.casterModel.nodeGraph.nodes.OfType<RandomOutputBehaviorNode>().Single(), "outputs", new[] { 1f, 0f });
+        // A cast action without a projectile comes first, so bolt i is not cast action i.
+        scene.boltAttack.castActions = scene.boltAttack.castActions.Prepend(new AttackModel.CastAction()).ToArray();
         var caster = (Enemy)Game.thingsDirector.GetThingInstance(scene.casterModel);
         caster.SetPositionAndRotation(new Vector3(3f, 0f, 4f), Quaternion.identity);
         caster.StartThing();
@@ -166,6 +168,11 @@ public class EnemyTests : SceneTest
         RunUntil(() => attack.status == Enemy.Attack.Status.Channel, 5f, "the bolts' channel");
         Assert.Same(scene.boltAttack, attack.model);
         Assert.Equal(2, attack.projectiles.Count);
+        // Each bolt starts after the channel delay of its own cast action (0 and 0.2s).
+        Assert.NotNull(Get(attack.projectiles[0], "inherentTypingContext"));
+        Assert.Null(Get(attack.projectiles[1], "inherentTypingContext"));
+        RunFor(0.25f);
+        Assert.NotNull(Get(attack.projectiles[1], "inherentTypingContext"));
         RunUntil(() => attack.status == Enemy.Attack.Status.Recover, 10f, "the cast");
         // Cancelling the instruction at recovery kills the bolt of the wrong answer; the other flies.
         Projectile flying = attack.projectiles.Single(bolt => bolt.GetState() == Thing.State.Active);
@@ -223,6 +230,7 @@ public class EnemyTests : SceneTest
         int heldLine = 2, heldPosition = 1;
         Assert.Equal(EngagementStatus.Blocked, director.EngagePlayers(nearLeft, true, ref heldLine, ref heldPosition));
         Assert.Equal((0, -1), (heldLine, heldPosition));
+        Assert.Equal(EngagementStatus.Blocked, director.EngagePlayers(nearLeft, true, ref heldLine, ref heldPosition));
         Assert.Equal(5, director.GetOccupiedWaitingPositionCount());
         int line2 = -1, position2 = -1;
         Assert.Equal(EngagementStatus.Waiting, director.EngagePlayers(director.GetEngagementLinePosition(2, 0), true, ref line2, ref position2));
@@ -239,6 +247,8 @@ public class EnemyTests : SceneTest
         Assert.Equal(1, director.GetPlayerIndexFromEngagementLineIndex(2));
         Assert.Equal(new[] { 0, 1 }, Enumerable.Range(0, 40).Select(_ => director.GetPlayerIndexFromEngagementLineIndex(1)).Distinct().OrderBy(i => i));
 
+        var hits = new List<(int player, bool isDead)>();
+        director.OnDamageEvent += (damage, isDead) => hits.Add((damage.targetPlayerIndex, isDead));
         var slash = new Enemy.Attack { model = scene.slashAttack };
         int lethalHits = (int)Math.Ceiling(scene.character.baseHealth / scene.slashAttack.damage);
         for (int i = 0; i < lethalHits; i++)
@@ -246,6 +256,8 @@ public class EnemyTests : SceneTest
             director.DamagePlayer(new Enemy.Attack.Damage(slash, 0, null, Vector3.zero, false));
         }
         Assert.True(director.GetPlayer(0).IsDead());
+        Assert.Equal((0, true), hits.Last());
+        Assert.Equal(lethalHits, hits.Count);
         Assert.DoesNotContain("Run over", scene.Show());
         for (int i = 0; i < lethalHits - 1; i++)
         {
@@ -254,7 +266,43 @@ public class EnemyTests : SceneTest
         Assert.DoesNotContain("Run over", scene.Show());
         director.DamagePlayer(new Enemy.Attack.Damage(slash, 1, null, Vector3.zero, false));
         Assert.True(director.GetPlayer(1).IsDead());
+        Assert.Equal((1, true), hits.Last());
         Assert.Contains("Menu Run over", scene.Show());
+    }
+
+    [Fact]
+    public void ARefreshedNameOutOfSightKeepsOneDisplayTimerAndAThingWithoutAGraphResumes()
+    {
+        Enemy grunt = SpawnGrunt();
+        grunt.PauseBehavior();
+        Transform camera = scene.camera.transform;
+        var outOfSight = (Enemy)Game.thingsDirector.GetThingInstance(scene.gruntModel);
+        outOfSight.SetPositionAndRotation(camera.position - camera.forward * 5f, Quaternion.identity);
+        outOfSight.StartThing();
+        outOfSight.PauseBehavior();
+        bool Running(GameTime.Timer timer) => !(bool)Get(timer.coroutine, "done");
+        var firstTimer = (GameTime.Timer)Get(outOfSight, "inherehentContextDisplayVisibilityTimer");
+        RunFor(1f);
+        Assert.True(Running(firstTimer));
+
+        // The refresh (as on a stun's recovery) replaces the looping timer; once in sight the new
+        // name shows and no timer is left running.
+        outOfSight.RefreshInherentTypingContext();
+        var secondTimer = (GameTime.Timer)Get(outOfSight, "inherehentContextDisplayVisibilityTimer");
+        outOfSight.SetPositionAndRotation(grunt.transform.position + Vector3.right, Quaternion.identity);
+        RunFor(1f);
+        Assert.Contains("/ " + NameOf(outOfSight) + "]", scene.Show());
+        Assert.False(Running(firstTimer));
+        Assert.False(Running(secondTimer));
+
+        // The map portal's model has no behaviour graph; pausing and resuming it (as a room's move
+        // node does) only toggles its paused flag.
+        var portal = (Interactible)Game.thingsDirector.GetThingInstance(scene.mapPortalModel);
+        portal.StartThing();
+        portal.PauseBehavior();
+        portal.ResumeBehavior();
+        Assert.False((bool)Get(portal, "isPaused"));
+        AssertNoException();
     }
 
     [Fact]
@@ -352,6 +400,9 @@ public class EnemyTests : SceneTest
         GameTime.Timer looped = Game.time.DelayAction(1f, () => thrice++).SetLoops(3);
         GameTime.Timer endless = Game.time.DelayAction(1f, () => forever++).SetLoops(-1);
         GameTime.Timer completed = Game.time.DelayAction(1f, () => stopped++);
+        // A zero delay counts as one frame, so an endless timer fires once a frame.
+        int spins = 0;
+        Game.time.DelayAction(1f, () => { if (++spins > 1000) throw new InvalidOperationException("the timer spins in one frame"); }).SetLoops(-1).SetDelay(0f);
         completed.Stop(complete: true);
         Assert.Equal(1, stopped);
 
@@ -361,6 +412,7 @@ public class EnemyTests : SceneTest
         Assert.Equal(5, forever);
         Assert.False(endless.IsDone());
         Assert.Equal(1, stopped);
+        Assert.InRange(spins, 130, 140); // a frame each, from 1s to 5.5s
 
         endless.Stop();
         RunFor(2f);

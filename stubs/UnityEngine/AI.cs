@@ -60,6 +60,8 @@ namespace UnityEngine.AI
         public float speed { get; set; } = 3.5f;
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
+        /// <summary>True from SetDestination until the agent's next update computes the path.</summary>
+        public bool pathPending { get; private set; }
         public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathComplete;
 
         /// <summary>The straight-line distance left to the destination; 0 without a path.</summary>
@@ -68,17 +70,23 @@ namespace UnityEngine.AI
         public bool SetDestination(Vector3 target)
         {
             this.target = target;
-            hasPath = true;
+            pathPending = true;
             return true;
         }
 
         public void ResetPath()
         {
             hasPath = false;
+            pathPending = false;
         }
 
         private void Update()
         {
+            if (pathPending)
+            {
+                pathPending = false;
+                hasPath = true;
+            }
             if (!hasPath || isStopped)
             {
                 return;
