@@ -5,8 +5,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Opened by the map portal: offers the visible neighbours of the current room, and choosing one
-/// enters it. Its cancel button closes the menu with isCancel set, which re-arms the portal.
+/// Opened by the map portal: offers the revealed (not hidden) neighbours of the current room, and
+/// choosing one enters it. Its cancel button closes the menu with isCancel set, which re-arms the
+/// portal.
 /// </summary>
 public class MapMenu : BaseMenu
 {
@@ -30,7 +31,7 @@ public class MapMenu : BaseMenu
         for (int i = 0; i < MapGenerator.directions.Length; i++)
         {
             Vector2Int neighbourPos = currentPos + MapGenerator.directions[i];
-            if (!map.HasRoom(neighbourPos) || map.rooms[map.positionsToIndices[neighbourPos]].status != RoomStatus.Visible)
+            if (!map.HasRoom(neighbourPos) || map.rooms[map.positionsToIndices[neighbourPos]].status == RoomStatus.Hidden)
             {
                 continue;
             }

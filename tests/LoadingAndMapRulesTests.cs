@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using MapGeneration;
 using UnityEngine;
 using Xunit;
@@ -62,17 +63,26 @@ public class LoadingAndMapRulesTests : SceneTest
     }
 
     [Fact]
-    public void GeneratedMapPutsStartAndBossOnDeadEndsAtTheMinimumDistance()
+    public void GeneratedMapThinsWalledInRoomsAndPutsStartAndBossOnDeadEndsAtTheMinimumDistance()
     {
         StartGame();
         var config = scene.biome.mapGenConfig;
-        for (int seed = 0; seed < 10; seed++)
+        var openSlotsOfRemovedRooms = new List<string>();
+        for (int seed = 0; seed < 400; seed++)
         {
             UnityEngine.Random.InitState(seed);
             var generator = new MapGenerator(null);
+            int logStart = log.ToString().Length;
             if (!generator.GenerateMap(out MapData map, config))
             {
                 continue;
+            }
+            // A room with 5 or 6 neighbours whose free cells form one arc is removed.
+            foreach (Match removed in System.Text.RegularExpressions.Regex.Matches(log.ToString().Substring(logStart), @"Complex case:\((-?\d+), (-?\d+)\)"))
+            {
+                var pos = new Vector2Int(int.Parse(removed.Groups[1].Value), int.Parse(removed.Groups[2].Value));
+                Assert.False(map.HasRoom(pos));
+                openSlotsOfRemovedRooms.Add(string.Concat(Enumerable.Range(0, 8).Where(i => !map.HasRoom(pos + MapGenerator.circleDirections[i]))));
             }
             RoomData start = map.rooms.Single(room => room.type == RoomType.Start);
             RoomData boss = map.rooms.Single(room => room.type == RoomType.Boss);
@@ -83,6 +93,8 @@ public class LoadingAndMapRulesTests : SceneTest
             Assert.True(path.Length >= config.minDistanceToBossRoom);
             Assert.Equal(map.positionsToIndices[start.pos], map.GetStartRoomIndex());
         }
+        // Among them, arcs that cross the circle's end (slots 6, 7 and 0).
+        Assert.Contains("067", openSlotsOfRemovedRooms);
     }
 
     [Fact]

@@ -57,6 +57,7 @@ public class MapTests : SceneTest
         Assert.True(portal == null);
         Assert.Equal(chosen, Game.mapDirector.GetCurrentRoomIndex());
         Assert.Equal(RoomStatus.Explored, map.rooms[chosen].status);
+        Assert.Equal(RoomStatus.Completed, map.rooms[startIndex].status);
         Assert.Equal(graph.roomPrefab.GetComponent<Room>().cameraStartPoint.position, scene.camera.transform.position);
         int enemyCount = graph.nodes.OfType<CreateThingRoomNode>().Count();
         RunUntil(() => scene.Show().Split('\n').Count(line => line.StartsWith("[")) == enemyCount, 5f, "the new room's enemy boxes");
@@ -65,7 +66,7 @@ public class MapTests : SceneTest
     }
 
     [Fact]
-    public void ExploringARoomRevealsEveryNeighbourEvenACompletedOne()
+    public void ExploringARoomRevealsItsHiddenNeighboursAndKeepsTheProgressOfTheOthers()
     {
         var map = new MapData
         {
@@ -75,13 +76,14 @@ public class MapTests : SceneTest
                 new RoomData(new Vector2Int(1, 0), 1) { status = RoomStatus.Completed },
                 new RoomData(new Vector2Int(0, -1), 2),
                 new RoomData(new Vector2Int(1, 1), 3),
+                new RoomData(new Vector2Int(-1, 0), 4) { status = RoomStatus.Explored },
             },
         };
         map.positionsToIndices = Enumerable.Range(0, map.rooms.Length).ToDictionary(i => map.rooms[i].pos);
 
         map.MarkRoomAsExplored(0);
 
-        Assert.Equal(new[] { RoomStatus.Explored, RoomStatus.Visible, RoomStatus.Visible, RoomStatus.Hidden }, map.rooms.Select(room => room.status));
+        Assert.Equal(new[] { RoomStatus.Explored, RoomStatus.Completed, RoomStatus.Visible, RoomStatus.Hidden, RoomStatus.Explored }, map.rooms.Select(room => room.status));
     }
 
     [Fact]

@@ -29,8 +29,8 @@ namespace MapGeneration
         }
 
         /// <summary>
-        /// Marks the room explored and reveals its four orthogonal neighbours as Visible. This
-        /// overwrites their status, even Completed.
+        /// Marks the room explored and reveals its hidden orthogonal neighbours as Visible. Explored
+        /// and completed neighbours keep their status.
         /// </summary>
         public void MarkRoomAsExplored(int roomIndex)
         {
@@ -40,7 +40,7 @@ namespace MapGeneration
             for (int i = 0; i < MapGenerator.directions.Length; i++)
             {
                 var neighbourPos = pos + MapGenerator.directions[i];
-                if (HasRoom(neighbourPos))
+                if (HasRoom(neighbourPos) && rooms[positionsToIndices[neighbourPos]].status == RoomStatus.Hidden)
                 {
                     rooms[positionsToIndices[neighbourPos]].status = RoomStatus.Visible;
                 }

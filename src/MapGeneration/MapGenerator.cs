@@ -243,6 +243,11 @@ namespace MapGeneration
 
                             for (int i = 0; i < circleDirections.Length; i++)
                             {
+                                // A cell inside a run is not a new run, so the run reaching the
+                                // last slot keeps its whole length for the wrap check below.
+                                if (i > 0 && !HasRoom(pos + circleDirections[i - 1]))
+                                    continue;
+
                                 roomCounter = 0;
 
                                 if (!HasRoom(pos + circleDirections[i]))
