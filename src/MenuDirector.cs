@@ -81,6 +81,8 @@ public class MenuDirector : MonoBehaviour
 
         if (menuTracker.Count <= 0)
         {
+            this.DeactivateMenu();
+
             if (Game.instance.runDirector.IsRunActive())
             {
                 Game.instance.textInputDirector.Activate();

@@ -72,6 +72,7 @@ public class MenuTests : SceneTest
         Game.menuDirector.CloseCurrentMenu();
         Assert.DoesNotContain("Menu", scene.Show());
         Assert.True(InputOn);
+        Assert.False(scene.menuCanvas.enabled);
 
         Game.menuDirector.OpenMenu(MenuDirector.MenuState.PauseMenu);
         Game.menuDirector.OpenMenu(MenuDirector.MenuState.MainMenu);
