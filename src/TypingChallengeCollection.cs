@@ -142,6 +142,11 @@ public struct TypingChallengeCollection
         }
 
         int tcCount = staticTcCount;
+        if (tcCount >= challengeCount)
+        {
+            return true;
+        }
+
         for (int i = staticTcCount; i < linkedChallenges.Length; i++)
         {
             if (typingChallengesStatus[linkedChallenges[i]] == false && Game.instance.textInputDirector.IsChallengeFiltered(typingChallenges[linkedChallenges[i]].referenceText, filteredChars) == false)
@@ -253,7 +258,7 @@ public struct TypingChallengeCollection
             ArrayExtensions.Shuffle(chosenIndexes, j);
         }
 
-        for (int i = j; i < chosenIndexes.Length; i++)
+        for (int i = j; i < chosenIndexes.Length && j < selectedChallenges.Length; i++)
         {
             int index = chosenIndexes[i];
 

@@ -171,7 +171,7 @@ public class TypingChallengesDirector : MonoBehaviour
     public int GetRandomAvailableCollectionIndex(string contextName, int challengeCount, char[] filteredChars)
     {
         //Check the first time
-        List<TypingChallengeCollection> collections = typingChallengeCollections[contextName];
+        List<TypingChallengeCollection> collections = typingChallengeCollections.GetValueOrDefault(contextName, new List<TypingChallengeCollection>());
         int randomAvailableIndex = collections.GetRandomIndex((x) => { return x.HasEnoughTcAvailable(challengeCount, filteredChars); });
         if (randomAvailableIndex >= 0) return randomAvailableIndex;
 

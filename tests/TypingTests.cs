@@ -119,6 +119,9 @@ public class TypingTests : SceneTest
 
         Assert.Null(Challenges.GetContext("Acorn", ref things));
         Assert.Contains("Acorn has no valid typing challenge collection", log.ToString());
+        Challenges.AddContextModel(new TypingContextModel { name = "Unlisted", type = "Basic", minChallengeCount = 1 });
+        Assert.Null(Challenges.GetContext("Unlisted", ref things));
+        Assert.Contains("Unlisted has no valid typing challenge collection", log.ToString());
         foreach (TypingBox box in Pool) box.status = TypingBox.Status.Hidden;
         Assert.Null(Challenges.GetContext("EnemyName", ref things));
         Assert.Contains("Not enough cached typing boxes...", log.ToString());
@@ -314,8 +317,9 @@ public class TypingTests : SceneTest
 
         var ordered = new TypingContextModel { areChallengesOrdered = true, areLinkedChallengesOrdered = true };
         TypingChallenge[] picked = null;
+        int fixedCount = -1;
         string Pick(TypingContextModel model, int count, params char[] filtered) =>
-            collection.GetTypingChallenges(model, ref picked, count, -1, filtered) ? string.Concat(picked.Select(c => c.displayText)) : null;
+            collection.GetTypingChallenges(model, ref picked, count, fixedCount, filtered) ? string.Concat(picked.Select(c => c.displayText)) : null;
 
         Assert.Equal("bc", Pick(ordered, 2, 'a'));
         Assert.Equal("de", Pick(ordered, 2));
@@ -340,6 +344,13 @@ public class TypingTests : SceneTest
         Assert.All(seen, pick => Assert.True(pick.All("abc".Contains) || pick.All("de".Contains), pick));
         Assert.Contains(seen, pick => pick.All("de".Contains));
         Assert.True(seen.Count(pick => pick.All("abc".Contains)) > 1, "members of a group are not shuffled");
+
+        // A fixed first member that fills the count alone: it is the whole pick, even when the
+        // group has more free members or none.
+        collection.ResetIsUsedStatus();
+        fixedCount = 1;
+        Assert.Equal("a", Pick(ordered, 1));
+        Assert.Equal("d", Pick(ordered, 1, 'e'));
     }
 
     // ---------- Layout ----------
