@@ -204,7 +204,7 @@ public static class MathHelper
                 return 1;
             }
         }
-        else if (isContinuous) //In the case the line is continuous from without the vector values we gave
+        else
         {
             // Here x1 is outside 0..1, so a single hit at x2 means the segment ends outside while
             // x1 is either before its start or after its end.
@@ -214,8 +214,8 @@ public static class MathHelper
                 intersection1.y = lineStart.y + x2 * lineEnd.y;
                 return 1;
             }
-            //Collision only if the line cross the circle without the line starting position or ending position
-            else if (x1 < 0f && x2 > 1f)
+            //Only for a continuous line: collision if the line cross the circle without the line starting position or ending position
+            else if (isContinuous && x1 < 0f && x2 > 1f)
             {
                 intersection2.x = lineStart.x + x2 * lineEnd.x;
                 intersection2.y = lineStart.y + x2 * lineEnd.y;

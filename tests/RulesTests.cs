@@ -82,6 +82,15 @@ public class RulesTests : SceneTest
         Vector3 hit = new Vector3(1f, 0f, 1f);
         Quaternion local = MathHelper.Direction2LocalRotation(hit, joint, 40f);
         AssertClose(Quaternion.AngleAxis(40f, Vector3.Cross(hit, joint.up)) * joint.rotation * Vector3.forward, joint.rotation * local * Vector3.forward);
+
+        // A segment from inside the unit circle crosses it once, at its exit; one wholly inside
+        // crosses it only as a continuous line.
+        Vector2 first = Vector2.zero, second = Vector2.zero;
+        Assert.Equal(1, MathHelper.LineCircleIntersection(ref first, ref second, new Vector2(0.5f, 0f), new Vector2(3f, 0f), Vector2.zero, 1f));
+        Assert.Equal(new Vector2(1f, 0f), first);
+        Assert.Equal(0, MathHelper.LineCircleIntersection(ref first, ref second, new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f), Vector2.zero, 1f));
+        Assert.Equal(2, MathHelper.LineCircleIntersection(ref first, ref second, new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f), Vector2.zero, 1f, true));
+        Assert.Equal((new Vector2(-1f, 0f), new Vector2(1f, 0f)), (first, second));
     }
 
     [Fact]
