@@ -120,6 +120,9 @@ public class ModsDirector : MonoBehaviour
         //Check new mods added manually by the user
         ScanDirectoryForMods(true, ref results, ref report.newModsWithInvalidFolders);
 
+        //Check mods in the workshop folder
+        ScanDirectoryForMods(false, ref results, ref report.newModsWithInvalidFolders);
+
         //For all mods detected, check against database
         for (int i = 0; i < results.Count; i++)
         {

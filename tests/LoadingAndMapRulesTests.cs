@@ -16,9 +16,13 @@ public class LoadingAndMapRulesTests : SceneTest
         File.Copy("StreamingAssets/Mods/Core/Logo.png", "StreamingAssets/Mods/Extra/Logo.png");
         Directory.CreateDirectory("StreamingAssets/Mods/Broken");
         File.WriteAllText("StreamingAssets/Mods/Broken/Info.json", "{\"name\":\"Broken\"}");
+        Directory.CreateDirectory("StreamingAssets/Workshop/Shared");
+        File.WriteAllText("StreamingAssets/Workshop/Shared/Info.json", "{\"name\":\"Shared\"}");
+        File.Copy("StreamingAssets/Mods/Core/Logo.png", "StreamingAssets/Workshop/Shared/Logo.png");
         File.WriteAllText("StreamingAssets/Profiles/Player1/ModDatabase.json",
             "{\"modConfigs\":[{\"name\":\"Core\",\"isLocal\":true,\"isActivated\":true,\"directoryName\":\"Core\"}," +
-            "{\"name\":\"Gone\",\"isLocal\":true,\"isActivated\":true,\"directoryName\":\"Gone\"}]}");
+            "{\"name\":\"Gone\",\"isLocal\":true,\"isActivated\":true,\"directoryName\":\"Gone\"}," +
+            "{\"name\":\"Shared\",\"isLocal\":false,\"isActivated\":true,\"directoryName\":\"Shared\"}]}");
 
         StartGame();
 
@@ -26,11 +30,12 @@ public class LoadingAndMapRulesTests : SceneTest
         Assert.Contains("New mods with valid folder count: 1", report);
         Assert.Contains("New Mods with invalid folder count: 1", report);
         Assert.Contains("Removed Mods from database count: 1", report);
-        Assert.Contains("Total valid mods count: 2", report);
+        Assert.Contains("Total valid mods count: 3", report);
         var saved = JsonUtility.FromJson<ModsDirector.ModDatabase>(File.ReadAllText("StreamingAssets/Profiles/Player1/ModDatabase.json"));
-        Assert.Equal(new[] { "Core", "Extra" }, saved.modConfigs.Select(mod => mod.directoryName).OrderBy(name => name));
+        Assert.Equal(new[] { "Core", "Extra", "Shared" }, saved.modConfigs.Select(mod => mod.directoryName).OrderBy(name => name));
         Assert.True(saved.modConfigs.Single(mod => mod.name == "Core").isActivated);
         Assert.False(saved.modConfigs.Single(mod => mod.name == "Extra").isActivated);
+        Assert.False(saved.modConfigs.Single(mod => mod.name == "Shared").isLocal);
     }
 
     [Fact]
