@@ -99,8 +99,8 @@ public class ProfileDirector : MonoBehaviour
 		string manifestPath = Path.Combine(baseUrl, profilesPath, "ManifestWebGL.txt");
 		string manifestText = "";
 		yield return WebHelper.GetText(manifestPath, (string text) => manifestText = text);
-		// A Windows line ending would leave a trailing '\r' in each folder name.
-		string[] profilePaths = manifestText.Split('\n');
+		// Carriage returns are dropped so Windows line endings leave no trailing '\r' in folder names.
+		string[] profilePaths = manifestText.Replace("\r", "").Split('\n');
 
 		// Unlike LoadProfiles, the list is not cleared first, so calling this twice duplicates
 		// profiles.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -64,12 +65,20 @@ public class WebLoadingTests : SceneTest
         }
     }
 
-    [Fact]
-    public void WebPlayerLoadsProfilesAndModsOverHttpAndStartsTheRun()
+    [Theory]
+    [InlineData("\n")]
+    [InlineData("\r\n")]
+    public void WebPlayerLoadsProfilesAndModsOverHttpAndStartsTheRun(string lineEnding)
     {
-        // The desktop load writes the manifests that the web loader reads.
+        Directory.CreateDirectory("StreamingAssets/Profiles/Player2");
+        foreach (string file in new[] { "ProfileInfo.json", "ModDatabase.json" })
+        {
+            File.Copy("StreamingAssets/Profiles/Player1/" + file, "StreamingAssets/Profiles/Player2/" + file);
+        }
+        // The desktop load writes the manifests that the web loader reads; a Windows editor ends lines with CRLF.
         StartGame();
-        Assert.True(File.Exists("StreamingAssets/Profiles/ManifestWebGL.txt"));
+        string profilesManifest = "StreamingAssets/Profiles/ManifestWebGL.txt";
+        File.WriteAllText(profilesManifest, File.ReadAllText(profilesManifest).Replace("\n", lineEnding));
         Assert.True(File.Exists("StreamingAssets/Mods/ManifestWebGL.json"));
         HostLoop.Reset();
 
@@ -81,8 +90,11 @@ public class WebLoadingTests : SceneTest
         RunUntil(() => scene.Show().Contains("["), 5f, "a typing box");
 
         Assert.Equal("en", Game.modsDirector.AvailableTypingLanguages.Single().id);
-        // Profiles manifest, profile, database, mods manifest, language, 5 contexts, 5 collections.
-        Assert.Equal(15, server.RequestCount);
+        var profiles = (List<ProfileDirector.ProfileInfo>)Get(Game.profileDirector, "availableProfiles");
+        string profilesUrl = server.Url + "builds/game/StreamingAssets/Profiles/";
+        Assert.Equal(new[] { profilesUrl + "Player1", profilesUrl + "Player2" }, profiles.Select(profile => profile.path).OrderBy(path => path));
+        // Profiles manifest, 2 profiles, database, mods manifest, language, 5 contexts, 5 collections.
+        Assert.Equal(16, server.RequestCount);
         AssertNoException();
     }
 
