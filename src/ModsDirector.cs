@@ -326,8 +326,11 @@ public class ModsDirector : MonoBehaviour
         //on load tout nos mods en fonction de la liste de mods a charg* sur unused
         for (int i = 0; i < modDatabase.modConfigs.Length; i++)
         {
-            // Every mod listed in the database is loaded here, activated or not.
-            LoadMod(modDatabase.modConfigs[i]);
+            // Mods listed but deactivated are skipped.
+            if (modDatabase.modConfigs[i].isActivated)
+            {
+                LoadMod(modDatabase.modConfigs[i]);
+            }
         }
 
         // Selects the first language loaded, which depends on database order and then file order
@@ -553,9 +556,9 @@ public class ModsDirector : MonoBehaviour
         {
             for (int j = 0; j < modsManifest.mods.Length; j++)
             {
-                // Matching is by directory name only, and only the first manifest entry with that
+                // Activated mods match by directory name only, and only the first manifest entry with that
                 // name is loaded.
-                if(modsManifest.mods[j].directoryName == modDatabase.modConfigs[i].directoryName)
+                if(modDatabase.modConfigs[i].isActivated && modsManifest.mods[j].directoryName == modDatabase.modConfigs[i].directoryName)
                 {
                     //LoadMod webGL
                     yield return LoadModWebGL(modDatabase.modConfigs[i], modsManifest.mods[j]);
