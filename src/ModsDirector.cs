@@ -392,9 +392,8 @@ public class ModsDirector : MonoBehaviour
         var languageFolderDirectory = Path.Combine(modFolderDirectory, "TypingLanguages");
         if(Directory.Exists(languageFolderDirectory))
         {
-            // Every file in the folder is parsed as a language regardless of extension, unlike the
-            // manifest, which lists only *.json.
-            string[] languageFilePathArray = Directory.GetFiles(languageFolderDirectory);
+            // Only *.json files are parsed, as the manifest lists them.
+            string[] languageFilePathArray = Directory.GetFiles(languageFolderDirectory, "*.json");
 
             //On transforme chaque fichier de langue en fichier json langue
             for (int i = 0; i < languageFilePathArray.Length; i++)
@@ -420,7 +419,7 @@ public class ModsDirector : MonoBehaviour
             var contextFolderDirectory = Path.Combine(challengeFolderDirectory, "Contexts");
             if (Directory.Exists(contextFolderDirectory))
             {
-                string[] contextFilePathArray = Directory.GetFiles(contextFolderDirectory);
+                string[] contextFilePathArray = Directory.GetFiles(contextFolderDirectory, "*.json");
 
                 //on transforme chaque fichier de context en fichier json context
                 for (int i = 0; i < contextFilePathArray.Length; i++)
@@ -457,7 +456,7 @@ public class ModsDirector : MonoBehaviour
             contextFolderDirectory = Path.Combine(challengeFolderDirectory, "Collections");
             if (Directory.Exists(contextFolderDirectory))
             {
-                string[] collectionFilePathArray = Directory.GetFiles(contextFolderDirectory);
+                string[] collectionFilePathArray = Directory.GetFiles(contextFolderDirectory, "*.json");
                 //on transforme chaque fichier de challenge en fichier json challenge
                 for (int i = 0; i < collectionFilePathArray.Length; i++)
                 {
@@ -512,9 +511,7 @@ public class ModsDirector : MonoBehaviour
                 contextFolderDirectory = Path.Combine(challengeFolderDirectory, "Collections");
                 if (Directory.Exists(contextFolderDirectory))
                 {
-                    // Unlike languages and contexts, collections are not filtered to *.json, so
-                    // every file is listed.
-                    modManifest.tccPaths = Directory.GetFiles(contextFolderDirectory);
+                    modManifest.tccPaths = Directory.GetFiles(contextFolderDirectory, "*.json");
                 }
             }
 
