@@ -399,7 +399,7 @@ public class ModsDirector : MonoBehaviour
             for (int i = 0; i < languageFilePathArray.Length; i++)
             {
                 string languageFileContent = File.ReadAllText(languageFilePathArray[i]);
-                if (languageFileContent == null)
+                if (string.IsNullOrEmpty(languageFileContent))
                 {
                     Debug.LogWarning($"The Typing Language file located here: {languageFilePathArray[i]} is invalid... Check the file content.");
                     continue;
@@ -461,7 +461,7 @@ public class ModsDirector : MonoBehaviour
                 for (int i = 0; i < collectionFilePathArray.Length; i++)
                 {
                     string collectionFileContent = File.ReadAllText(collectionFilePathArray[i]);
-                    if (collectionFileContent == null)
+                    if (string.IsNullOrEmpty(collectionFileContent))
                     {
                         Debug.LogWarning($"The collection file located here: {collectionFilePathArray[i]} is invalid... Check the file content.");
                         continue;
@@ -591,7 +591,7 @@ public class ModsDirector : MonoBehaviour
             url = Path.Combine(baseUrl, modManifest.languagePaths[i]);
             yield return WebHelper.GetText(url, res => { result = res; });
 
-            if (result == null)
+            if (string.IsNullOrEmpty(result))
             {
                 Debug.LogWarning($"The Typing Language file located here: {url} is invalid... Check the file content.");
                 continue;
@@ -635,7 +635,7 @@ public class ModsDirector : MonoBehaviour
         {
             url = Path.Combine(baseUrl, modManifest.tccPaths[i]);
             yield return WebHelper.GetText(url, res => { result = res; });
-            if (result == null)
+            if (string.IsNullOrEmpty(result))
             {
                 Debug.LogWarning($"The collection file located here: {url} is invalid... Check the file content.");
                 continue;
