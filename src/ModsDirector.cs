@@ -545,7 +545,11 @@ public class ModsDirector : MonoBehaviour
         Debug.Log(url);
         Debug.Log(result);
 
-        // With an empty or failed response, mods stays null and the loop below throws.
+        // An empty or failed response holds no manifest, so no mod is loaded.
+        if (string.IsNullOrEmpty(result))
+        {
+            yield break;
+        }
         var modsManifest = JsonUtility.FromJson<ModsManifest>(result);
 
         //on load tout nos mods en fonction de la liste de mods a charger sur unused
