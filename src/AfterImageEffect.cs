@@ -96,11 +96,12 @@ public class AfterImageEffect : MonoBehaviour
     {
         config_ = config;
         // Each after-image is followed by interImageCount interpolated slots. For example, 3
-        // after-images with 2 in-between give 9 slots, with real snapshots at 0, 3 and 6.
+        // after-images with 2 in-between give 9 slots, with real snapshots at 0, 3 and 6. One more
+        // slot, never drawn, keeps the snapshot that last left the trail.
         totalImageCount_ = config_.afterImageCount * (config_.interImageCount + 1);
-        positions_ = new Vector3[totalImageCount_];
-        rotations_ = new Quaternion[totalImageCount_];
-        scales_ = new Vector3[totalImageCount_];
+        positions_ = new Vector3[totalImageCount_ + 1];
+        rotations_ = new Quaternion[totalImageCount_ + 1];
+        scales_ = new Vector3[totalImageCount_ + 1];
         mpbs_ = new MaterialPropertyBlock[totalImageCount_];
         for (int i = 0; i < totalImageCount_; ++i)
         {
@@ -122,7 +123,7 @@ public class AfterImageEffect : MonoBehaviour
 
         // Copies from the oldest end backwards so each source slot is read before it is
         // overwritten. Each shift moves one whole group of interImageCount + 1 slots.
-        for (int i = totalImageCount_ - 1; i >= 1 + config_.interImageCount; --i)
+        for (int i = totalImageCount_; i >= 1 + config_.interImageCount; --i)
         {
             positions_[i] = positions_[i - 1 - config_.interImageCount];
             rotations_[i] = rotations_[i - 1 - config_.interImageCount];

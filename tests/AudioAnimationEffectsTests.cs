@@ -279,14 +279,19 @@ public class AudioAnimationEffectsTests : SceneTest
         GameScene.Set(lightEffect, "intensityConfigs", new[] { new TweenConfigFloat { duration = 0.5f, value = 3f }, new TweenConfigFloat { duration = 0.5f, value = 0f } });
         GameScene.Set(lightEffect, "rangeConfigs", new[] { new TweenConfigFloat { duration = 1f, value = 20f } });
 
+        // The slot past the drawn ones keeps the snapshot that left the trail; with one after-image
+        // the in-between slots lead to it.
         var trail = new GameObject("Trail").AddComponent<AfterImageEffect>();
         GameScene.Set(trail, "defaultConfig", new AfterImageEffect.Config { afterImageCount = 2, interImageCount = 1, isDisplayedOnStart = true, tintGradient = new Gradient() });
+        var blur = new GameObject("Blur").AddComponent<AfterImageEffect>();
+        GameScene.Set(blur, "defaultConfig", new AfterImageEffect.Config { afterImageCount = 1, interImageCount = 1, isDisplayedOnStart = true, tintGradient = new Gradient() });
         for (int x = 1; x <= 3; x++)
         {
-            trail.transform.position = new Vector3(x, 0f, 0f);
+            trail.transform.position = blur.transform.position = new Vector3(x, 0f, 0f);
             RunFrame();
         }
-        var trailPositions = new[] { new Vector3(3f, 0f, 0f), new Vector3(2.5f, 0f, 0f), new Vector3(2f, 0f, 0f), new Vector3(1.5f, 0f, 0f) };
+        var trailPositions = new[] { new Vector3(3f, 0f, 0f), new Vector3(2.5f, 0f, 0f), new Vector3(2f, 0f, 0f), new Vector3(1.5f, 0f, 0f), new Vector3(1f, 0f, 0f) };
+        Assert.Equal(trailPositions.Take(3), (Vector3[])Get(blur, "positions_"));
         Assert.Equal(trailPositions, (Vector3[])Get(trail, "positions_"));
         trail.Hide();
         trail.transform.position = new Vector3(9f, 0f, 0f);
