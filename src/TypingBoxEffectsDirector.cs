@@ -125,7 +125,9 @@ public class TypingBoxEffectsDirector : MonoBehaviour
 		Game.instance.time.DelayAction(2, () => { fBox.gameObject.SetActive(false); });
 		typingBoxRT.SetParent(sourceCanvas, false);
 		typingBox.Cache();
-		nextFracturedBoxIndex++;
+		// Wrapped here as well: an effect started in the same frame passed the check above before
+		// this one got here, and takes the index after it.
+		nextFracturedBoxIndex = (nextFracturedBoxIndex + 1) % fracturedBoxesMats.Length;
 	}
 	public void ShowCompletionEffect(TypingBox typingBox)
 	{

@@ -343,6 +343,25 @@ public class AudioAnimationEffectsTests : SceneTest
     }
 
     [Fact]
+    public void BoxesCompletedInOneFrameExplodeOnTheirOwnFracturedBoxes()
+    {
+        StartGame();
+        TypingBoxEffectsDirector director = Game.typingBoxEffectsDirector;
+        var fractured = (Transform[])Get(director, "fracturedBoxes");
+        var boxes = (TypingBox[])Get(Game.typingBoxesDirector, "typingBoxes");
+        Transform canvas = boxes[0].transform.parent;
+
+        // The ring's last slot is next: the second box takes the first slot.
+        GameScene.Set(director, "nextFracturedBoxIndex", 1);
+        boxes[0].PlayCompleteFeedbacks();
+        boxes[1].PlayCompleteFeedbacks();
+        RunFrame();
+        Assert.All(boxes.Take(2), box => Assert.Equal((TypingBox.Status.Cached, canvas), (box.status, box.transform.parent)));
+        Assert.All(fractured, box => Assert.True(box.gameObject.activeSelf));
+        AssertNoException();
+    }
+
+    [Fact]
     public void CfxScriptsStopDestroyOrDeactivateAndMoveTheirObjects()
     {
         GameObject Fx(string name) => new GameObject(name, typeof(ParticleSystem));
