@@ -144,6 +144,20 @@ public class AudioAnimationEffectsTests : SceneTest
     }
 
     [Fact]
+    public void ZeroDurationLastStepsEndTheirAnimation()
+    {
+        StartGame();
+        var (system, left, right) = NewRig();
+        int ends = 0;
+        system.PlayAnimation(Animation(false, 0, (0.35f, Ease.Linear, rest), (0f, Ease.Linear, rest), (0f, Ease.Linear, reach)), () => ends++);
+        RunUntil(() => ends == 1, 1f, "the timed animation's end");
+        system.PlayAnimation(Animation(false, 0, (0f, Ease.Linear, reach), (0f, Ease.Linear, rest)), () => ends++);
+        RunUntil(() => ends == 2, 1f, "the snapping animation's end");
+        AssertPose(left, new Vector3(0f, 1f, 0f), 0f, 1f);
+        AssertNoException();
+    }
+
+    [Fact]
     public void AnimationToolsSaveTPoseAndChangedTransformsAndTheirHotkeysPausePlaybackAndStopItComplete()
     {
         StartGame();

@@ -292,7 +292,8 @@ namespace CYVELIA.Animation {
                         if (step.duration <= 0) {
                             PlayKeyFrame(step.keyFrame, runtimeAnimation.isMirrored, runtimeAnimation.isUsingAltIndexes);
                             runtimeAnimation.stepStatus[i] = 2;
-                            if (runtimeAnimation.currentStepIndex >= runtimeAnimation.currentAnimation.steps.Length - 2) {
+                            // Steps run in order, so the last one ends the animation.
+                            if (i >= runtimeAnimation.currentAnimation.steps.Length - 1) {
                                 runtimeAnimation.isPlaying = false;
                                 if (runtimeAnimation.currentAnimation.isLooping) {
                                     // Write back before the callback and restart, so the slot
