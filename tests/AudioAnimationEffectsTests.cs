@@ -151,6 +151,7 @@ public class AudioAnimationEffectsTests : SceneTest
         int ends = 0;
         system.PlayAnimation(Animation(false, 0, (0.35f, Ease.Linear, rest), (0f, Ease.Linear, rest), (0f, Ease.Linear, reach)), () => ends++);
         RunUntil(() => ends == 1, 1f, "the timed animation's end");
+        AssertPose(left, new Vector3(2f, 0f, 0f), 90f, 2f);
         system.PlayAnimation(Animation(false, 0, (0f, Ease.Linear, reach), (0f, Ease.Linear, rest)), () => ends++);
         RunUntil(() => ends == 2, 1f, "the snapping animation's end");
         AssertPose(left, new Vector3(0f, 1f, 0f), 0f, 1f);

@@ -441,7 +441,8 @@ namespace CYVELIA.Animation {
         }
 
         /// <summary>
-        /// Sets transforms directly to the keyframe values, bypassing the accumulators.
+        /// Sets transforms directly to the keyframe values, bypassing the accumulators. Changes already
+        /// accumulated this frame for those channels are dropped, so the keyframe values hold.
         /// </summary>
         public void PlayKeyFrame(SvAnimationKeyFrame keyFrame, bool isMirrored = false, bool isUsingAltIndexes = false) {
             int num = keyFrame.transformIndexes.Length;
@@ -454,6 +455,7 @@ namespace CYVELIA.Animation {
                 }
                 Transform transform = motionTransforms[num2];
                 if (keyFrame.hasPositions[i]) {
+                    accDiffPositions[num2] = Vector3.zero;
                     if (isMirrored) {
                         Vector3 value = keyFrame.positions[i];
                         value.x = -value.x;
@@ -463,6 +465,7 @@ namespace CYVELIA.Animation {
                     }
                 }
                 if (keyFrame.hasRotations[i]) {
+                    accDiffRotations[num2] = Quaternion.identity;
                     if (isMirrored) {
                         Vector3 eulerAngles = keyFrame.rotations[i].eulerAngles;
                         eulerAngles.z = -eulerAngles.z;
@@ -473,6 +476,7 @@ namespace CYVELIA.Animation {
                     }
                 }
                 if (keyFrame.hasScales[i]) {
+                    accDiffScales[num2] = Vector3.zero;
                     transform.localScale = keyFrame.scales[i];
                 }
             }
