@@ -144,7 +144,7 @@ public class AudioAnimationEffectsTests : SceneTest
     }
 
     [Fact]
-    public void ZeroDurationLastStepsEndTheirAnimation()
+    public void ZeroDurationLastStepsEndTheirAnimationAndKeyFramesKeepTheTransformIndexGiven()
     {
         StartGame();
         var (system, left, right) = NewRig();
@@ -155,6 +155,14 @@ public class AudioAnimationEffectsTests : SceneTest
         system.PlayAnimation(Animation(false, 0, (0f, Ease.Linear, reach), (0f, Ease.Linear, rest)), () => ends++);
         RunUntil(() => ends == 2, 1f, "the snapping animation's end");
         AssertPose(left, new Vector3(0f, 1f, 0f), 0f, 1f);
+
+        // Left's pose written for slot 0 as transform 2 moves Right, not the rig (transform 0).
+        var copy = ScriptableObject.CreateInstance<SvAnimationKeyFrame>();
+        copy.Init(1);
+        copy.WriteFromTransform(0, 2, left);
+        system.PlayKeyFrame(copy);
+        AssertPose(right, new Vector3(0f, 1f, 0f), 0f, 1f);
+        Assert.Equal(Vector3.zero, system.transform.localPosition);
         AssertNoException();
     }
 

@@ -79,7 +79,7 @@ namespace CYVELIA.Animation
 
         public void WriteFromTransform(int index, int transformIndex , Transform transform)
         {
-            transformIndexes[index] = index;
+            transformIndexes[index] = transformIndex;
             hasPositions[index] = true;
             positions[index] = transform.localPosition;
             hasRotations[index] = true;
