@@ -10,6 +10,7 @@ public class LineTracer : MonoBehaviour
     protected int subLineCount = 6;
 
     protected Vector3[] lines;
+    protected Vector3[] screenLines;
     
     [Header("Runtime Fields")]
     public Vector3 lineScale = new Vector3(0.15f, 0.08f, 1);
@@ -71,8 +72,10 @@ public class LineTracer : MonoBehaviour
 
     public void TraceLines(Vector3[] lines)
     {
-        // The caller's array is kept by reference. In UI mode its points are overwritten in place.
-        this.lines = lines;
+        // The caller's array is kept by reference. In UI mode it holds screen points, which each
+        // frame are converted into a copy, so a point is never converted twice.
+        screenLines = lines;
+        this.lines = isUi ? (Vector3[])lines.Clone() : lines;
         // lines holds start and end pairs, and each pair gets subLineCount segments. For example,
         // 4 points with 6 sub-lines give 12 matrices.
         lineMatrices = new Matrix4x4[lines.Length / 2 * subLineCount];
@@ -94,6 +97,7 @@ public class LineTracer : MonoBehaviour
             {
                 for (int i = 0; i < lines.Length; ++i)
                 {
+                    lines[i] = screenLines[i];
                     // z sets how far from the camera the screen point is placed in the world.
                     lines[i].z = 10;
                     lines[i] = renderCamera.ScreenToWorldPoint(lines[i]);
@@ -117,6 +121,7 @@ public class LineTracer : MonoBehaviour
             {
                 for (int i = 0; i < lines.Length; ++i)
                 {
+                    lines[i] = screenLines[i];
                     lines[i].z = 10;
                     lines[i] = renderCamera.ScreenToWorldPoint(lines[i]);
                 }

@@ -345,6 +345,18 @@ public class AudioAnimationEffectsTests : SceneTest
             Assert.True(Vector3.Dot(matrices[6 + j].MultiplyVector(Vector3.down).normalized, Vector3.up) > 0.99f);
         }
 
+        // In UI mode the screen points are placed in the world each frame, each time from the screen.
+        var uiTracer = new GameObject("UiTracer").AddComponent<LineTracer>();
+        uiTracer.lineMat = tracer.lineMat;
+        GameScene.Set(uiTracer, "isUi", true);
+        GameScene.Set(uiTracer, "isConstantUpdate", true);
+        uiTracer.TraceLines(new[] { new Vector3(100f, 50f, 0f), new Vector3(800f, 50f, 0f) });
+        for (int frame = 0; frame < 2; frame++)
+        {
+            RunFrame();
+            AssertClose(Camera.main.ScreenToWorldPoint(new Vector3(200f, 50f, 10f)), ((Matrix4x4[])Get(uiTracer, "lineMatrices"))[0].MultiplyPoint3x4(Vector3.zero));
+        }
+
         // Bolts dissolve with the arrival config when they arrive (the kill that follows is
         // ignored), and with the kill config when killed in flight.
         scene.boltModel.onDeathDelay = 2f;
