@@ -167,7 +167,7 @@ public class LineTracer : MonoBehaviour
         // DrawMeshInstanced accepts at most 1023 matrices per call.
         if (lineMat.enableInstancing)
             Graphics.DrawMeshInstanced(lineMesh, 0, lineMat, lineMatrices,
-            lineMatrices.Length, null, shadowCastingMode, false, layerId, renderCamera);
+            lineMatrices.Length, null, shadowCastingMode, receiveShadows, layerId, renderCamera);
         else
             for (int i = 0; i < lineMatrices.Length; ++i)
                 Graphics.DrawMesh(lineMesh, lineMatrices[i], lineMat,
