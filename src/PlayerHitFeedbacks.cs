@@ -154,6 +154,10 @@ public class PlayerHitFeedbacks : MonoBehaviour
             spriteRenderer.sprite = config.sprite;
             spriteRenderer.flipX = config.spriteFlipX;
             spriteRenderer.flipY = config.spriteFlipY;
+            // A previous hit's tweens on this slot are stopped, so they neither fight this hit's
+            // tweens nor hide the renderer when they would have finished.
+            material.DOKill();
+            spriteTrans.DOKill();
             // Dissolve order 1 with amount 1 is the starting state for the apparition tween; the
             // order is flipped to -1 before the dissolve-out tween.
             material.SetFloat(this.propIdDissolveOrder, 1f);

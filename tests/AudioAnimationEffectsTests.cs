@@ -378,6 +378,24 @@ public class AudioAnimationEffectsTests : SceneTest
     }
 
     [Fact]
+    public void AHitOnAShowingBorderRestartsItsTweens()
+    {
+        StartGame();
+        var feedbacks = scene.camera.GetComponent<PlayerHitFeedbacks>();
+        PlayerHitFeedbacks.Config config = scene.slashAttack.playerHitFeedbacksConfig;
+        var border = ((SpriteRenderer[])Get(feedbacks, "hitFeedbackRenderers"))[1];
+        Call(feedbacks, "ShowHitFeedback", 1, config);
+        RunFor(0.7f);
+        Call(feedbacks, "ShowHitFeedback", 1, config);
+        RunFor(0.3f);
+        Assert.True(border.enabled);
+        Assert.InRange(border.material.GetFloat("_DissolveAmount"), 0f, 0.5f);
+        RunFor(0.6f);
+        Assert.False(border.enabled);
+        AssertNoException();
+    }
+
+    [Fact]
     public void BoxesCompletedInOneFrameExplodeOnTheirOwnFracturedBoxes()
     {
         StartGame();

@@ -156,6 +156,12 @@ namespace DG.Tweening
             return TweenManager.KillByTarget(target, complete);
         }
 
+        /// <summary>Kills every tween whose target is this material; returns how many.</summary>
+        public static int DOKill(this Material target, bool complete = false)
+        {
+            return TweenManager.KillByTarget(target, complete);
+        }
+
         private static float DeltaAngle(float from, float to)
         {
             float delta = (to - from) % 360f;
