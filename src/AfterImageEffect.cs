@@ -150,7 +150,8 @@ public class AfterImageEffect : MonoBehaviour
             if (isMirrored_)
                 lossyScale.x = -lossyScale.x;
             Matrix4x4 matrix = Matrix4x4.TRS(positions_[i], rotations_[i], lossyScale);
-            Graphics.DrawMesh(config_.mesh, matrix, config_.material, 1 << config_.layer,
+            // DrawMesh takes a layer index: mask 256 gives layer 8, and an empty mask layer 0.
+            Graphics.DrawMesh(config_.mesh, matrix, config_.material, (int)Mathf.Log(Mathf.Max(1, config_.layer), 2),
                 null, 0, mpbs_[i]);
         }
     }
