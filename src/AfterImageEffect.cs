@@ -71,7 +71,8 @@ public class AfterImageEffect : MonoBehaviour
 
     public void ChangeGradient(Gradient gradient)
     {
-        if (!isDisplayed_)
+        // While hidden, only a special gradient still applied is replaced, so a revert is not lost.
+        if (!isDisplayed_ && !isUsingSpecialGradient_)
             return;
 
         for (int i = 0; i < totalImageCount_; ++i)

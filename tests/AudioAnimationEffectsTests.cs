@@ -316,10 +316,16 @@ public class AudioAnimationEffectsTests : SceneTest
         var trailPositions = new[] { new Vector3(3f, 0f, 0f), new Vector3(2.5f, 0f, 0f), new Vector3(2f, 0f, 0f), new Vector3(1.5f, 0f, 0f), new Vector3(1f, 0f, 0f) };
         Assert.Equal(trailPositions.Take(3), (Vector3[])Get(blur, "positions_"));
         Assert.Equal(trailPositions, (Vector3[])Get(trail, "positions_"));
+        MaterialPropertyBlock Tint() => ((MaterialPropertyBlock[])Get(trail, "mpbs_"))[0];
+        trail.ChangeGradient(new Gradient());
+        MaterialPropertyBlock special = Tint();
         trail.Hide();
         trail.transform.position = new Vector3(9f, 0f, 0f);
         RunFrame();
         Assert.Equal(trailPositions, (Vector3[])Get(trail, "positions_"));
+        // A revert while hidden still rebuilds the tints from the default gradient.
+        trail.RevertGradientToDefault();
+        Assert.NotSame(special, Tint());
 
         RunFor(0.4f);
         Assert.InRange(light.intensity, 2.5f, 3f);
