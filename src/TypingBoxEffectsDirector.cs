@@ -121,8 +121,9 @@ public class TypingBoxEffectsDirector : MonoBehaviour
 		}
 
 
-		// The pieces are hidden after 2 seconds; the box returns to its own canvas right away.
-		Game.instance.time.DelayAction(2, () => { fBox.gameObject.SetActive(false); });
+		// The pieces are hidden after 2 seconds, and their texture destroyed; the box returns to its
+		// own canvas right away.
+		Game.instance.time.DelayAction(2, () => { fBox.gameObject.SetActive(false); Destroy(resultTexture); });
 		typingBoxRT.SetParent(sourceCanvas, false);
 		typingBox.Cache();
 		// Wrapped here as well: an effect started in the same frame passed the check above before

@@ -402,7 +402,7 @@ public class AudioAnimationEffectsTests : SceneTest
     }
 
     [Fact]
-    public void BoxesCompletedInOneFrameExplodeOnTheirOwnFracturedBoxes()
+    public void CompletionEffectsTakeTheirOwnFracturedBoxesAndDestroyTheirTexturesOnHiding()
     {
         StartGame();
         TypingBoxEffectsDirector director = Game.typingBoxEffectsDirector;
@@ -417,6 +417,12 @@ public class AudioAnimationEffectsTests : SceneTest
         RunFrame();
         Assert.All(boxes.Take(2), box => Assert.Equal((TypingBox.Status.Cached, canvas), (box.status, box.transform.parent)));
         Assert.All(fractured, box => Assert.True(box.gameObject.activeSelf));
+
+        // The pieces hide after 2 s, and the texture made for them is destroyed.
+        Texture texture = ((Material[])Get(director, "fracturedBoxesMats"))[0].mainTexture;
+        RunFor(2.1f);
+        Assert.All(fractured, box => Assert.False(box.gameObject.activeSelf));
+        Assert.True(texture is Texture2D && texture == null);
         AssertNoException();
     }
 
