@@ -16,6 +16,7 @@ public class TypingBoxEffectsDirector : MonoBehaviour
 	private Material[] fracturedBoxesMats;
 	private Rigidbody[][] fracturedBoxesRigidbodies;
 	private Vector3[][] fracturedBoxesPositions;
+	private GameTime.Timer[] fracturedBoxesTimers;
 	private int nextFracturedBoxIndex = 0;
 	[SerializeField] protected Vector2 sizeDeltaToScaleRatio;
     [SerializeField] protected float explosionForce;
@@ -30,6 +31,7 @@ public class TypingBoxEffectsDirector : MonoBehaviour
 		fracturedBoxesRigidbodies = new Rigidbody[fracturedBoxes.Length][];
 		fracturedBoxesPositions = new Vector3[fracturedBoxes.Length][];
 		fracturedBoxesMats = new Material[fracturedBoxes.Length];
+		fracturedBoxesTimers = new GameTime.Timer[fracturedBoxes.Length];
 
 		for (int i = 0; i < fracturedBoxes.Length; i++)
 		{
@@ -103,6 +105,9 @@ public class TypingBoxEffectsDirector : MonoBehaviour
 		RenderTexture.active = null;
 		renderTexture.Release();
 
+		// A box still showing an earlier explosion is hidden now, so that one's delayed hide cannot
+		// cut this one short.
+		fracturedBoxesTimers[nextFracturedBoxIndex]?.Stop(true);
 		fracturedBoxesMats[nextFracturedBoxIndex].mainTexture = resultTexture;
 		Transform fBox = fracturedBoxes[nextFracturedBoxIndex];	
 		fBox.localPosition = new Vector3(anchoredPos.x, anchoredPos.y, 0);
@@ -123,7 +128,7 @@ public class TypingBoxEffectsDirector : MonoBehaviour
 
 		// The pieces are hidden after 2 seconds, and their texture destroyed; the box returns to its
 		// own canvas right away.
-		Game.instance.time.DelayAction(2, () => { fBox.gameObject.SetActive(false); Destroy(resultTexture); });
+		fracturedBoxesTimers[nextFracturedBoxIndex] = Game.instance.time.DelayAction(2, () => { fBox.gameObject.SetActive(false); Destroy(resultTexture); });
 		typingBoxRT.SetParent(sourceCanvas, false);
 		typingBox.Cache();
 		// Wrapped here as well: an effect started in the same frame passed the check above before
