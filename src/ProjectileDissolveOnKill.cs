@@ -72,12 +72,12 @@ public class ProjectileDissolveOnKill : MonoBehaviour
 
     private void Projectile_OnArrivedEvent()
     {
+        this.isArrived = true;
+
         if (!this.dissolveOnArrived)
         {
             return;
         }
-
-        this.isArrived = true;
 
         var randomOffset = new Vector2(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
         for (int i = 0; i < this.materials.Length; i++)
