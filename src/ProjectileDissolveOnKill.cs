@@ -43,6 +43,8 @@ public class ProjectileDissolveOnKill : MonoBehaviour
 
     private void OnEnable()
     {
+        // A reused projectile is shown again through its object being enabled; it starts in flight.
+        this.isArrived = false;
         this.projectile.OnArrivedEvent += this.Projectile_OnArrivedEvent;
         this.projectile.OnKillEvent += this.Projectile_OnKillEvent;
     }
