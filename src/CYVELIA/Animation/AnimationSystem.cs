@@ -82,8 +82,8 @@ namespace CYVELIA.Animation {
 
             transformIndexesAltDict = new Dictionary<int, int>();
             {
-                int num = Mathf.Min(transformIndexesBase.Length, transformIndexesAlt.Length);
-                for (int i = 0; i < num; i++) {
+                int pairCount = Mathf.Min(transformIndexesBase.Length, transformIndexesAlt.Length);
+                for (int i = 0; i < pairCount; i++) {
                     // Add throws if a base index appears twice.
                     transformIndexesAltDict.Add(transformIndexesBase[i], transformIndexesAlt[i]);
                 }
@@ -216,7 +216,7 @@ namespace CYVELIA.Animation {
             // Converts authored delays and durations to game time. For example, speed 2 with
             // animation speed 0.5 gives 1, while speed 2 with animation speed 1 gives 0.5 and
             // halves every delay and duration.
-            float num = 1 / speed * (1 / animation.speed);
+            float timeScale = 1 / speed * (1 / animation.speed);
             for (int i = 0; i < runtimeAnimations.Length; i++) {
                 RuntimeAnimation runtimeAnimation = runtimeAnimations[i];
                 if (!runtimeAnimation.isPlaying) {
@@ -229,17 +229,17 @@ namespace CYVELIA.Animation {
                     runtimeAnimation.callback = callback;
                     float time = Game.instance.time.GetTime();
                     // Steps run back to back: each one starts after its own delay, once the
-                    // previous step's duration is over. With num 1 at time 10, steps (delay 0.5,
-                    // duration 1) and (delay 0, duration 2) start at 10.5 and 11.5.
+                    // previous step's duration is over. With timeScale 1 at time 10, steps
+                    // (delay 0.5, duration 1) and (delay 0, duration 2) start at 10.5 and 11.5.
                     for (int j = 0; j < runtimeAnimation.currentAnimation.steps.Length; j++) {
                         // On later loop passes, steps before loopingStepIndex are marked done and
                         // the schedule starts at loopingStepIndex.
                         if (!isFirstLoop && j < runtimeAnimation.currentAnimation.loopingStepIndex) {
                             runtimeAnimation.stepStatus[j] = 2;
                         } else {
-                            time += runtimeAnimation.currentAnimation.steps[j].delay * num;
+                            time += runtimeAnimation.currentAnimation.steps[j].delay * timeScale;
                             runtimeAnimation.stepStartTimes[j] = time;
-                            time += runtimeAnimation.currentAnimation.steps[j].duration * num;
+                            time += runtimeAnimation.currentAnimation.steps[j].duration * timeScale;
                             runtimeAnimation.stepStatus[j] = 0;
                         }
                     }
@@ -324,14 +324,14 @@ namespace CYVELIA.Animation {
                         }
                         runtimeAnimation.currentStepIndex = i;
                         for (int j = 0; j < step.keyFrame.transformIndexes.Length; j++) {
-                            int num = step.keyFrame.transformIndexes[j];
+                            int transformIndex = step.keyFrame.transformIndexes[j];
                             // Indexes without an alternate entry are used as they are.
                             if (runtimeAnimation.isUsingAltIndexes) {
-                                if (transformIndexesAltDict.ContainsKey(num)) {
-                                    num = transformIndexesAltDict[num];
+                                if (transformIndexesAltDict.ContainsKey(transformIndex)) {
+                                    transformIndex = transformIndexesAltDict[transformIndex];
                                 }
                             }
-                            Transform transform = motionTransforms[num];
+                            Transform transform = motionTransforms[transformIndex];
                             if (step.keyFrame.hasPositions[j]) {
                                 Vector3 value = step.keyFrame.positions[j];
                                 if (runtimeAnimation.isMirrored) {
@@ -360,10 +360,10 @@ namespace CYVELIA.Animation {
                                 if (step.keyFrame.isTranslation) {
                                     runtimeAnimation.diffRotations[j] = value;
                                 } else {
-                                    Quaternion lhs = transform.localRotation;
+                                    Quaternion currentRotation = transform.localRotation;
                                     // diff * current gives the target, matching the
                                     // pre-multiplication in UpdateMotionTransforms.
-                                    Quaternion diff = value * Quaternion.Inverse(lhs);
+                                    Quaternion diff = value * Quaternion.Inverse(currentRotation);
                                     runtimeAnimation.diffRotations[j] = diff;
                                 }
                             }
@@ -378,49 +378,49 @@ namespace CYVELIA.Animation {
                         runtimeAnimation.stepStatus[i] = 1;
                         runtimeAnimation.lastEasingProgression = 0;
                     }
-                    float num2 = 1 / speed * (1 / runtimeAnimation.currentAnimation.speed);
+                    float timeScale = 1 / speed * (1 / runtimeAnimation.currentAnimation.speed);
                     // Elapsed fraction of the scaled duration, clamped to 1 when the step ends.
                     // Reaching the end of the last step stops the animation.
-                    float num3 = (time - stepStartTime) / (step.duration * num2);
-                    if (num3 > 1) {
+                    float progression = (time - stepStartTime) / (step.duration * timeScale);
+                    if (progression > 1) {
                         runtimeAnimation.stepStatus[i] = 2;
-                        num3 = 1;
+                        progression = 1;
                         if (runtimeAnimation.currentStepIndex >= runtimeAnimation.currentAnimation.steps.Length - 1) {
                             runtimeAnimation.isPlaying = false;
                         }
                     }
-                    float num4 = Easing.Interpolate(num3, step.easing, step.overshoot, step.period);
-                    for (int num5 = 0; num5 < step.keyFrame.transformIndexes.Length; num5++) {
-                        int num6 = step.keyFrame.transformIndexes[num5];
+                    float easedProgression = Easing.Interpolate(progression, step.easing, step.overshoot, step.period);
+                    for (int j = 0; j < step.keyFrame.transformIndexes.Length; j++) {
+                        int transformIndex = step.keyFrame.transformIndexes[j];
                         if (runtimeAnimation.isUsingAltIndexes) {
-                            if (transformIndexesAltDict.ContainsKey(num6)) {
-                                num6 = transformIndexesAltDict[num6];
+                            if (transformIndexesAltDict.ContainsKey(transformIndex)) {
+                                transformIndex = transformIndexesAltDict[transformIndex];
                             }
                         }
-                        Transform transform = motionTransforms[num6];
-                        if (step.keyFrame.hasPositions[num5]) {
+                        Transform transform = motionTransforms[transformIndex];
+                        if (step.keyFrame.hasPositions[j]) {
                             // Only the change since last frame is added, so over a whole step the
                             // total equals diff times the final eased value. With diff x 2 and
                             // eased values 0.3 then 1, this adds 0.6 then 1.4.
-                            accDiffPositions[num6] += runtimeAnimation.diffPositions[num5] * num4 - runtimeAnimation.diffPositions[num5] * runtimeAnimation.lastEasingProgression;
-                            hasAccDiffPositions[num6] = true;
+                            accDiffPositions[transformIndex] += runtimeAnimation.diffPositions[j] * easedProgression - runtimeAnimation.diffPositions[j] * runtimeAnimation.lastEasingProgression;
+                            hasAccDiffPositions[transformIndex] = true;
                         }
-                        if (step.keyFrame.hasRotations[num5]) {
+                        if (step.keyFrame.hasRotations[j]) {
                             Quaternion linit = Quaternion.identity;
                             // LerpUnclamped keeps eased values outside 0..1 from being clipped.
                             // Multiplying by the inverse of last frame's rotation leaves only this
                             // frame's increment.
-                            Quaternion thisStepInitSlerped = Quaternion.LerpUnclamped(linit, runtimeAnimation.diffRotations[num5], num4);
-                            Quaternion lastStepInitSlerped = Quaternion.LerpUnclamped(linit, runtimeAnimation.diffRotations[num5], runtimeAnimation.lastEasingProgression);
-                            accDiffRotations[num6] = thisStepInitSlerped * Quaternion.Inverse(lastStepInitSlerped) * accDiffRotations[num6];
-                            hasAccDiffRotations[num6] = true;
+                            Quaternion thisStepInitSlerped = Quaternion.LerpUnclamped(linit, runtimeAnimation.diffRotations[j], easedProgression);
+                            Quaternion lastStepInitSlerped = Quaternion.LerpUnclamped(linit, runtimeAnimation.diffRotations[j], runtimeAnimation.lastEasingProgression);
+                            accDiffRotations[transformIndex] = thisStepInitSlerped * Quaternion.Inverse(lastStepInitSlerped) * accDiffRotations[transformIndex];
+                            hasAccDiffRotations[transformIndex] = true;
                         }
-                        if (step.keyFrame.hasScales[num5]) {
-                            accDiffScales[num6] += runtimeAnimation.diffScales[num5] * num4 - runtimeAnimation.diffScales[num5] * runtimeAnimation.lastEasingProgression;
-                            hasAccDiffScales[num6] = true;
+                        if (step.keyFrame.hasScales[j]) {
+                            accDiffScales[transformIndex] += runtimeAnimation.diffScales[j] * easedProgression - runtimeAnimation.diffScales[j] * runtimeAnimation.lastEasingProgression;
+                            hasAccDiffScales[transformIndex] = true;
                         }
                     }
-                    runtimeAnimation.lastEasingProgression = num4;
+                    runtimeAnimation.lastEasingProgression = easedProgression;
                     if (!runtimeAnimation.isPlaying) {
                         if (runtimeAnimation.currentAnimation.isLooping) {
                             // Same ordering as the zero-duration branch: store, call back,
@@ -445,17 +445,16 @@ namespace CYVELIA.Animation {
         /// accumulated this frame for those channels are dropped, so the keyframe values hold.
         /// </summary>
         public void PlayKeyFrame(SvAnimationKeyFrame keyFrame, bool isMirrored = false, bool isUsingAltIndexes = false) {
-            int num = keyFrame.transformIndexes.Length;
-            for (int i = 0; i < num; i++) {
-                int num2 = keyFrame.transformIndexes[i];
+            for (int i = 0; i < keyFrame.transformIndexes.Length; i++) {
+                int transformIndex = keyFrame.transformIndexes[i];
                 if (isUsingAltIndexes) {
-                    if (transformIndexesAltDict.ContainsKey(num2)) {
-                        num2 = transformIndexesAltDict[num2];
+                    if (transformIndexesAltDict.ContainsKey(transformIndex)) {
+                        transformIndex = transformIndexesAltDict[transformIndex];
                     }
                 }
-                Transform transform = motionTransforms[num2];
+                Transform transform = motionTransforms[transformIndex];
                 if (keyFrame.hasPositions[i]) {
-                    accDiffPositions[num2] = Vector3.zero;
+                    accDiffPositions[transformIndex] = Vector3.zero;
                     if (isMirrored) {
                         Vector3 value = keyFrame.positions[i];
                         value.x = -value.x;
@@ -465,7 +464,7 @@ namespace CYVELIA.Animation {
                     }
                 }
                 if (keyFrame.hasRotations[i]) {
-                    accDiffRotations[num2] = Quaternion.identity;
+                    accDiffRotations[transformIndex] = Quaternion.identity;
                     if (isMirrored) {
                         Vector3 eulerAngles = keyFrame.rotations[i].eulerAngles;
                         eulerAngles.z = -eulerAngles.z;
@@ -476,7 +475,7 @@ namespace CYVELIA.Animation {
                     }
                 }
                 if (keyFrame.hasScales[i]) {
-                    accDiffScales[num2] = Vector3.zero;
+                    accDiffScales[transformIndex] = Vector3.zero;
                     transform.localScale = keyFrame.scales[i];
                 }
             }
