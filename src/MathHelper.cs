@@ -136,14 +136,14 @@ public static class MathHelper
     public static Vector2 EuleurAngle2Direction(float angle)
     {
         // Zero degrees gives up (0, 1), and angles grow clockwise: 90 gives (1, 0).
-        float computed = Mathf.Deg2Rad * angle;
-        return new Vector2(Mathf.Sin(computed), Mathf.Cos(computed));
+        float radians = Mathf.Deg2Rad * angle;
+        return new Vector2(Mathf.Sin(radians), Mathf.Cos(radians));
     }
 
     public static Vector3 EuleurAngle2DirectionV3(float angle)
     {
-        float computed = Mathf.Deg2Rad * angle;
-        return new Vector3(Mathf.Sin(computed), 0f, Mathf.Cos(computed));
+        float radians = Mathf.Deg2Rad * angle;
+        return new Vector3(Mathf.Sin(radians), 0f, Mathf.Cos(radians));
     }
 
     /// <summary>

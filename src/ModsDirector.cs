@@ -266,13 +266,13 @@ public class ModsDirector : MonoBehaviour
         }
 
         //Get all subdirectories in the given path. These subdirectories are mod folders.
-        string[] validDirectories = Directory.GetDirectories(modPath);
-        for (int i = 0; i < validDirectories.Length; i++)
+        string[] modDirectories = Directory.GetDirectories(modPath);
+        for (int i = 0; i < modDirectories.Length; i++)
         {
-            if (ValidateModFolder(validDirectories[i]))
+            if (ValidateModFolder(modDirectories[i]))
             {
                 ModInfo modInfo = new ModInfo();
-                if (GetModInfo(validDirectories[i], ref modInfo))
+                if (GetModInfo(modDirectories[i], ref modInfo))
                 {
                     ModConfig modConfig = new ModConfig();
                     modConfig.name = modInfo.name;
@@ -280,14 +280,14 @@ public class ModsDirector : MonoBehaviour
                     modConfig.isActivated = false;
                     // Only the last folder name is stored so the config stays valid if the root
                     // path changes; GetModFullPath rebuilds the full path.
-                    modConfig.directoryName = Path.GetFileName(validDirectories[i]);
+                    modConfig.directoryName = Path.GetFileName(modDirectories[i]);
 
                     modConfigs.Add(modConfig);
                 }
             }
             else
             {
-                invalidFolders.Add(validDirectories[i]);
+                invalidFolders.Add(modDirectories[i]);
             }
         }
     }
@@ -298,17 +298,17 @@ public class ModsDirector : MonoBehaviour
         string infoFilePath = Path.Combine(modPath, "Info.json");
 
         //Read json in Info.json and store it in a string
-        string backupJson = File.ReadAllText(infoFilePath);
+        string infoJson = File.ReadAllText(infoFilePath);
 
         //Checks if the string is empty or null
-        if (string.IsNullOrEmpty(backupJson))
+        if (string.IsNullOrEmpty(infoJson))
         {
             Debug.LogWarning($"{modPath} contains an incorrect Info.json file...");
             return false;
         }
 
         //Populate mod info with data from Info.json
-        modInfo = JsonUtility.FromJson<ModInfo>(backupJson);
+        modInfo = JsonUtility.FromJson<ModInfo>(infoJson);
 
         return true;
     }

@@ -51,8 +51,8 @@ public class ProfileDirector : MonoBehaviour
 	}
 	public void LoadProfiles()
 	{
-		DirectoryInfo progressionFolder = new DirectoryInfo(profilesPath);
-		DirectoryInfo[] childrenDirs = progressionFolder.GetDirectories();
+		DirectoryInfo profilesFolder = new DirectoryInfo(profilesPath);
+		DirectoryInfo[] childrenDirs = profilesFolder.GetDirectories();
 
 		availableProfiles.Clear();
 		for (int i = 0; i < childrenDirs.Length; i++)

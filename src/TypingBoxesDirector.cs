@@ -139,8 +139,8 @@ public class TypingBoxesDirector : MonoBehaviour
     /// </summary>
     private void ComputeBoxRect(int index)
     {
-        Vector3 screenPos = typingBoxes[index].desiredWorldPosition;
-        Vector2 desiredAnchoredPos = mainCamera.WorldToViewportPoint(screenPos);
+        Vector3 worldPos = typingBoxes[index].desiredWorldPosition;
+        Vector2 desiredAnchoredPos = mainCamera.WorldToViewportPoint(worldPos);
         // Viewport runs 0..1 from the bottom-left; shifting by 0.5 and scaling by sizeDelta gives
         // anchored coordinates. Example: viewport x 0.75 on an 800 wide canvas gives 0.25 * 800 =
         // 200.

@@ -237,8 +237,8 @@ namespace MapGeneration
                         {
                             // For example, 6 occupied cells leave 2 free; if those 2 are adjacent
                             // on the circle, the room is blocked and removed.
-                            int remainingCellCount = 8 - roomCountAroundPos;
-                            int roomCounter = 0;
+                            int remainingCellCount = circleDirections.Length - roomCountAroundPos;
+                            int emptyRunLength = 0;
                             bool blocked = false;
 
                             for (int i = 0; i < circleDirections.Length; i++)
@@ -248,11 +248,11 @@ namespace MapGeneration
                                 if (i > 0 && !HasRoom(pos + circleDirections[i - 1]))
                                     continue;
 
-                                roomCounter = 0;
+                                emptyRunLength = 0;
 
                                 if (!HasRoom(pos + circleDirections[i]))
                                 {
-                                    roomCounter = 1;
+                                    emptyRunLength = 1;
                                     for (int j2 = i + 1; j2 < circleDirections.Length; j2++)
                                     {
 
@@ -261,9 +261,9 @@ namespace MapGeneration
                                             break;
                                         }
 
-                                        roomCounter++;
+                                        emptyRunLength++;
 
-                                        if (roomCounter >= remainingCellCount)
+                                        if (emptyRunLength >= remainingCellCount)
                                         {
                                             blocked = true;
                                         }
@@ -276,7 +276,7 @@ namespace MapGeneration
 
                             // The run of empties can wrap from the end of the circle back to the
                             // start, so the first two cells are checked as a continuation.
-                            if (!blocked && roomCounter >= 1)
+                            if (!blocked && emptyRunLength >= 1)
                             {
                                 for (int i = 0; i < 2; i++)
                                 {
@@ -284,9 +284,9 @@ namespace MapGeneration
                                     {
                                         break;
                                     }
-                                    roomCounter++;
+                                    emptyRunLength++;
 
-                                    if (roomCounter >= remainingCellCount)
+                                    if (emptyRunLength >= remainingCellCount)
                                     {
                                         blocked = true;
                                     }
@@ -365,14 +365,14 @@ namespace MapGeneration
             Pathfinding pathfinding = new Pathfinding();
 
             // Room positions go to Pathfinding in array order, so node i is room i.
-            Vector2Int[] edges = new Vector2Int[mapData.rooms.Length];
+            Vector2Int[] roomPositions = new Vector2Int[mapData.rooms.Length];
 
             for (int i = 0; i < mapData.rooms.Length; i++)
             {
                 mapData.rooms[i].type = RoomType.Basic;
-                edges[i] = mapData.rooms[i].pos;
+                roomPositions[i] = mapData.rooms[i].pos;
             }
-            pathfinding.GenerateNodeGraph(edges);
+            pathfinding.GenerateNodeGraph(roomPositions);
 
             bool foundBossRoom = false;
 
