@@ -67,11 +67,10 @@ public class BehaviorNodeGraph : NodeGraph
         for (int i = 0; i < count; i++)
         {
             BehaviorNode lastNode = rtData._lastExecutedNodes[i];
-            BehaviorNode node2 = rtData._lastExecutedNodes[i];
             for (int o = 0; o < lastNode.exitPort.ConnectionCount; o++)
             {
-                node2 = (BehaviorNode)lastNode.exitPort.GetConnection(o).node;
-                RunNode(node2, rtData, lastNode);
+                BehaviorNode nextNode = (BehaviorNode)lastNode.exitPort.GetConnection(o).node;
+                RunNode(nextNode, rtData, lastNode);
             }
         }
 

@@ -57,7 +57,7 @@ public class Effect : MonoBehaviour
 		{
 			onEndSubEffect.Hide();
 		}
-		if ((bool)audioSource && (bool)onStartSoundEffect)
+		if (audioSource && onStartSoundEffect)
 		{
 			audioSource.Play(onStartSoundEffect);
 		}

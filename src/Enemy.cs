@@ -332,7 +332,7 @@ public class Enemy : Thing {
 		{
 			if (time >= attack.model.castActions[castIndex].castDelay)
 			{
-				AttackModel.CastAction castAction = (AttackModel.CastAction) (attack.model.castActions[castIndex]);
+				AttackModel.CastAction castAction = attack.model.castActions[castIndex];
 
 				if (castAction.projectile != null)
 				{
@@ -435,7 +435,7 @@ public class Enemy : Thing {
 		{
 			if (time >= attack.model.castActions[castIndex].castDelay)
 			{
-				AttackModel.CastAction castAction = (AttackModel.CastAction) (attack.model.castActions[castIndex]);
+				AttackModel.CastAction castAction = attack.model.castActions[castIndex];
 				
 				if (castAction.effect != null)
 				{

@@ -81,7 +81,7 @@ public class LineTracer : MonoBehaviour
         lineMatrices = new Matrix4x4[lines.Length / 2 * subLineCount];
         lineDirVariations = new Vector3[lines.Length / 2 * subLineCount];
         for (int i = 0; i < lineDirVariations.Length; ++i)
-            lineDirVariations[i] = (Vector3)(Random.insideUnitCircle * lineDirectionRandomRadius);
+            lineDirVariations[i] = Random.insideUnitCircle * lineDirectionRandomRadius;
         UpdateLineMatrices();
         isActive = true;
     }

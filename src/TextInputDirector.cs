@@ -46,7 +46,7 @@ public class TextInputDirector : MonoBehaviour
 		{ return; }
 		// Only events with no key code are passed on, which keeps the character events and drops
 		// the physical key events.
-		if ((int)keyStrokeEvent.keyCode != 0)
+		if (keyStrokeEvent.keyCode != KeyCode.None)
 		{ return; }
 		if (CatchNonTextInputKeyStrokes(keyStrokeEvent))
 		{ 
@@ -274,9 +274,9 @@ public class TextInputDirector : MonoBehaviour
 						{
 							if (charComparisonAlternatives.ContainsKey(charReplacement.tcs[k]))
 							{
-								List<char> replacementTargetChars = charComparisonAlternatives[charReplacement.tcs[k]].ToList();
-								replacementTargetChars.Add(charReplacement.rc[0]);
-								charComparisonAlternatives[charReplacement.tcs[k]] = replacementTargetChars.ToArray();
+								List<char> alternativeChars = charComparisonAlternatives[charReplacement.tcs[k]].ToList();
+								alternativeChars.Add(charReplacement.rc[0]);
+								charComparisonAlternatives[charReplacement.tcs[k]] = alternativeChars.ToArray();
 							}
 							else
 							{

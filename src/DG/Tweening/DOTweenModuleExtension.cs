@@ -21,7 +21,7 @@ namespace DG.Tweening
         {
             return target.SetEase(config.ease).SetLoops(config.loop, config.loopType)
                 .SetDelay(config.delay).SetRelative(config.isRelative)
-                .SetSpeedBased(config.isSpeedBased); ;
+                .SetSpeedBased(config.isSpeedBased);
         }
 
         public static Tweener DOColor(this Light target, TweenConfigColor config)
