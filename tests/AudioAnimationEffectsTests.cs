@@ -5,7 +5,7 @@ using DG.Tweening;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 10 (audio), 11 (animation system and keyframe tool) and 12 (effects).</summary>
+/// <summary>Audio, the animation system and keyframe tool, and the effects.</summary>
 public class AudioAnimationEffectsTests : SceneTest
 {
     float Now => Game.time.GetTime();

@@ -6,7 +6,7 @@ using Xunit;
 using XNode;
 
 /// <summary>
-/// Jobs 4 (enemies) and 5 (player damage and death): the start room's grunt and a spawned caster
+/// Enemies, and player damage and death: the start room's grunt and a spawned caster
 /// played through the scene, then the rules they rest on.
 /// </summary>
 public class EnemyTests : SceneTest

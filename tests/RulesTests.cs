@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The pure rules the audio, animation and effect jobs (and the game around them) rest on.</summary>
+/// <summary>The pure rules audio, animation and effects (and the game around them) rest on.</summary>
 public class RulesTests : SceneTest
 {
     internal static AudioAsset.OutcomeAudioConfig Sound(string clip, float weight, float pitch = 1f, float volume = 1f)

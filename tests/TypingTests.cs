@@ -59,7 +59,7 @@ public class TypingTests : SceneTest
         return grunts;
     }
 
-    // ---------- The job through the scene ----------
+    // ---------- Typing through the scene ----------
 
     [Fact]
     public void TypingTheEnemyNameSelectsItsBoxHitsThenKillsTheEnemyAndReturnsTheBoxToThePool()
